@@ -53,7 +53,7 @@ public enum ATPOCColorScheme
 
 public enum ATPOCColorStyle
 {
-    TPO,
+    ByPeriod,
     Session
 }
 
@@ -64,12 +64,12 @@ public enum ATPOCDataType
 }
 
 /// <summary>
-/// Profile shows the distribution, while the Bars options draw bars for all sessions or only the
+/// Letters shows the distribution, while the Bars options draw bars for all sessions or only the
 /// current one.
 /// </summary>
 public enum ATPOCDisplayStyle
 {
-    Profile,
+    Letters,
     Bars,
     BarsCurrentOnly
 }

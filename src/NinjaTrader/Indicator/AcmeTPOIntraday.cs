@@ -337,12 +337,16 @@ namespace NinjaTrader.Indicator {
 
     #region Overrides
 
-    protected override void Initialize() {
+    // This study's defaults are set when it is created, so that the user's settings, applied
+    // before Initialize, are kept.
+    public AcmeTPOIntraday() {
       showPriceBars = true;
       showNakedPOCPrices = true;
       showNakedPOCs = true;
       tpoBlockWidth = 5;
+    }
 
+    protected override void Initialize() {
       base.Initialize();
 
       subclassed = true;
@@ -490,10 +494,10 @@ namespace NinjaTrader.Indicator {
 
           float width = 0;
 
-          // Daily profiles size each block to the width of one "O" in the bracket font. Otherwise
+          // Intraday profiles size each block to the width of one "O" in the bracket font. Otherwise
           // 90% of a bar's spacing is shared among PeriodMax blocks, with a minimum of 1 pixel.
           // For example, a BarSpace of 10 and a PeriodMax of 3 gives 3 pixels per block.
-          if (profileTerm == ATPOProfileTerm.Daily)
+          if (profileTerm == ProfileTerm.Intraday)
             width = (int)o.Width;
           else
             width = Math.Max(1, (ChartControl.BarSpace * 0.9f) / profile.PeriodMax);
@@ -538,7 +542,7 @@ namespace NinjaTrader.Indicator {
 
           float x = startX;
 
-          if (displayStyle == ATPODisplayStyle.TPOs)
+          if (displayStyle == ATPODisplayStyle.Profile)
             x = startX;
           else if (displayStyle == ATPODisplayStyle.Bars)
             x = startX - ((profile.IsFirstOnChart) ? width : 0);

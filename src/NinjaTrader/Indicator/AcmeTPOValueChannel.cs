@@ -172,7 +172,7 @@ namespace NinjaTrader.Indicator
                         {
                             DateTime nextRTHEnd = DateTime.Now;
 
-                            instrumentSession.GetNextBeginEnd(Time[0], out nextRTHBegin, out nextRTHEnd);
+                            instrumentSession.GetNextBeginEnd(Time[0], ref nextRTHBegin, ref nextRTHEnd);
 
                             CreateProfile(barIdx, barIdx, Time[0], nextRTHBegin, Open[0], false);
                         }
@@ -181,7 +181,7 @@ namespace NinjaTrader.Indicator
                             DateTime rthEnd = DateTime.Now;
                             DateTime rthBegin = DateTime.Now;
 
-                            instrumentSession.GetNextBeginEnd(Time[0], out rthBegin, out rthEnd);
+                            instrumentSession.GetNextBeginEnd(Time[0], ref rthBegin, ref rthEnd);
 
                             CreateProfile(barIdx, barIdx, rthBegin, rthEnd, Open[0], true);
                         }
@@ -195,7 +195,7 @@ namespace NinjaTrader.Indicator
                             DateTime start = DateTime.Now;
                             DateTime end = DateTime.Now;
 
-                            barSession.GetNextBeginEnd(Time[0], out start, out end);
+                            barSession.GetNextBeginEnd(Time[0], ref start, ref end);
 
                             CreateProfile(barIdx, barIdx, start, end, Open[0], true);
                         }
@@ -219,8 +219,10 @@ namespace NinjaTrader.Indicator
 
             base.AddPrint(ts, low, high, last, cp, ab);
 
-            // When y is below the bar period, the checkpoint key is one past the current bar.
-            // Otherwise it is the current bar.
+            // y is the length in minutes of the bar that ends at ts. When it is below the bar
+            // period (a session's last bar, cut at the session end), the checkpoint key is one
+            // past the current bar. Otherwise it is the current bar.
+            double y = (ts - BarStartForEnd(ts)).TotalMinutes;
             int cpBar = CurrentBars[0] + (y < BarsArray[0].Period.Value ? 1 : 0);
 
             ATPOVC vc = null;
