@@ -169,9 +169,15 @@ namespace NinjaTrader.Gui.Chart
 						bool opened = s == 0 ? primaryOpened : bars.AddTick(tick.Time, tick.Price, tick.Volume);
 						int last = bars.Count - 1;
 						if (!study.CalculateOnBarClose)
+						{
+							// The bar that was forming at realtimeStart and got no real-time tick
+							// is fed once, as history, when the next bar opens.
+							if (last - 1 > lastFed[study][s])
+								Feed(study, s, last - 1, true, true);
 							// A bar is new to the study on its first tick (or, for the bar that was
 							// forming at realtimeStart, on its first real-time tick).
 							Feed(study, s, last, last != lastFed[study][s], false);
+						}
 						else if (opened && last - 1 > lastFed[study][s])
 							Feed(study, s, last - 1, true, false);
 					}

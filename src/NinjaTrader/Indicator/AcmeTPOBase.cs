@@ -590,15 +590,17 @@ namespace NinjaTrader.Indicator
 		}
 
 		/// <summary>
-		/// The start time of the bar of the series in progress that ends at the given time: one
-		/// bar length earlier, but not before its session's begin.
+		/// The start time of the bar of the series in progress that ends at the given time. Minute
+		/// bars close at whole multiples of their length from the session begin, the last one at
+		/// the session end, so a bar starts at the last multiple before its end.
 		/// </summary>
 		protected DateTime BarStartForEnd(DateTime end)
 		{
 			DateTime begin = end, sessionEnd = end;
 			Bars.Session.GetNextBeginEnd(end, ref begin, ref sessionEnd);
-			DateTime start = end.AddMinutes(-Bars.Period.Value);
-			return start < begin ? begin : start;
+			double length = Bars.Period.Value;
+			double bars = Math.Ceiling((end - begin).TotalMinutes / length);
+			return begin.AddMinutes(Math.Max(0, bars - 1) * length);
 		}
 
 		protected int LevelForPrice(double price)
