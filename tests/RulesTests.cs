@@ -20,9 +20,18 @@ public class RulesTests
 		// 102.75 and 103 both hold three TPOs; 103 is the middle of 102 to 104.
 		Assert.Equal(103, rth.POC);
 		// 70% of 16 TPOs is 11: from the POC's 3, down to 102.75 (3 against 2 above), then
-		// 103.25 and 102.50 together (2 and 2), then 103.50 (2 against 1 below).
+		// on to 103.50 and 102.50.
 		Assert.Equal(103.5, rth.VAHigh);
 		Assert.Equal(102.5, rth.VALow);
+
+		// Rows 99.50 to 100.50 hold 4, 2, 5, 2 and 1 TPOs: 70% of 14 is 9, reached when the
+		// equal rows beside the POC are taken together.
+		chart = Chart("RTH", PeriodType.Minute, 30);
+		double[][] periods = { new[] { 99.5 }, new[] { 99.5 }, new[] { 99.5, 100 }, new[] { 99.5, 100 }, new[] { 100, 100.5 }, new[] { 100, 100.25 }, new[] { 100.0 } };
+		for (int i = 0; i < periods.Length; i++)
+			Prints(chart, Monday.AddHours(9 + i / 2.0), periods[i]);
+		var tied = Profiles(Run(chart, new AcmeTPO())).Single();
+		Assert.Equal(new[] { 100, 100.25, 99.75 }, new[] { tied.POC, tied.VAHigh, tied.VALow });
 	}
 
 	[Fact]
