@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using NinjaTrader.Data;
-using NinjaTrader.Gui.Chart;
 using NinjaTrader.Indicator;
 using Xunit;
 using static Harness;
@@ -10,16 +9,6 @@ using static Harness;
 public class ClassicTests
 {
 	static readonly Color C0 = Color.FromArgb(255, 11, 22, 33), C1 = Color.FromArgb(255, 44, 55, 66), C2 = Color.FromArgb(255, 77, 88, 99);
-
-	/// <summary>Three 30-minute TPO periods on an RTH chart: 100-101, 100.50-101.50, 100.25-101.</summary>
-	static ChartWindow ThreePeriods()
-	{
-		var chart = Chart("RTH", PeriodType.Minute, 30);
-		Prints(chart, Monday.AddHours(9), 100, 101);
-		Prints(chart, Monday.AddHours(9.5), 100.5, 101.5);
-		Prints(chart, Monday.AddHours(10), 100.25, 101);
-		return chart;
-	}
 
 	static AcmeTPOClassic Blocks()
 	{

@@ -68,10 +68,7 @@ public class RulesTests
 	[Fact]
 	public void RotationFactorScoresHigherAndLowerHighsAndLows()
 	{
-		var chart = Chart("RTH", PeriodType.Minute, 30);
-		Prints(chart, Monday.AddHours(9), 100, 101);
-		Prints(chart, Monday.AddHours(9.5), 100.5, 101.5);
-		Prints(chart, Monday.AddHours(10), 100.25, 101);
+		var chart = ThreePeriods();
 		Prints(chart, Monday.AddHours(10.5), 100.75, 101.25);
 		var study = Start(chart, new AcmeTPOClassic());
 		chart.Replay(Monday.AddHours(10));
@@ -85,10 +82,7 @@ public class RulesTests
 	[Fact]
 	public void BracketOpensMarkEachPeriodsFirstTpoAtItsOpen()
 	{
-		var chart = Chart("RTH", PeriodType.Minute, 30);
-		Prints(chart, Monday.AddHours(9), 100, 101);
-		Prints(chart, Monday.AddHours(9.5), 100.5, 101.5);
-		Prints(chart, Monday.AddHours(10), 100.25, 101);
+		var chart = ThreePeriods();
 		var p = Profiles(Run(chart, new AcmeTPOClassic())).Single();
 
 		var opens = p.Levels.SelectMany(l => l.Value.Where(t => t.FirstInPeriod).Select(t => l.Key * 0.25 + "/" + t.Period));
