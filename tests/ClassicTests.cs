@@ -79,13 +79,13 @@ public class ClassicTests
 	}
 
 	[Theory]
-	[InlineData(ATPOCDataType.Minute, false, 61, 13)]
-	[InlineData(ATPOCDataType.Tick, false, 62, 7)]
-	[InlineData(ATPOCDataType.Minute, true, 62, 7)]
+	[InlineData(ATPOCDataType.Minute, false, 81, 13)]
+	[InlineData(ATPOCDataType.Tick, false, 82, 7)]
+	[InlineData(ATPOCDataType.Minute, true, 82, 7)]
 	public void VolumeProfileFromMinuteOrTickData(ATPOCDataType data, bool realtime, long total, long at10025)
 	{
 		var chart = Chart("RTH", PeriodType.Minute, 30);
-		chart.AddTick(Monday.AddHours(8.5).AddSeconds(60), 100, 5);
+		chart.AddTick(Monday.AddHours(8.5).AddSeconds(60), 100, 25);
 		chart.AddTick(Monday.AddHours(8.5).AddSeconds(80), 100.5, 30);
 		chart.AddTick(Monday.AddHours(8.5).AddSeconds(130), 100.25, 7);
 		chart.AddTick(Monday.AddHours(8.5).AddSeconds(180), 100.5, 20);
@@ -100,7 +100,9 @@ public class ClassicTests
 		Assert.Equal(100.5, volume.VPOC.Price);
 		// A historical minute bar's 27 contracts are spread over its two prices, 13 each.
 		Assert.Equal(at10025, volume.Levels[401].Volume);
+		// At the default width of 68.2%, the VPOC's share falls short and the value area takes in 100.25.
 		Assert.True(volume.IsVASet);
+		Assert.Equal(new[] { 100.5, 100.25 }, new[] { volume.VAHigh, volume.VALow });
 	}
 
 	[Theory]

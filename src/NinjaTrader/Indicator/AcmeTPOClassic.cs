@@ -89,6 +89,7 @@ namespace NinjaTrader.Indicator {
 
 		protected override void OnStartUp() {
 			base.OnStartUp();
+			vpVAWidthScaled				= vpVAWidth / 100d;
 
 			// The profile timing assumes minute bars. On any other bar type, refID is set to 0,
 			// which makes OnBarUpdate and Plot return at once.
