@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using NinjaTrader.Data;
 using NinjaTrader.Indicator;
 using Xunit;
@@ -80,13 +81,26 @@ public class RulesTests
 	}
 
 	[Fact]
-	public void BracketOpensMarkEachPeriodsFirstTpoAtItsOpen()
+	public void BracketOpensMarkEachPeriodsFirstTpoAtItsOpenAndLettersWrapAfterZ()
 	{
 		var chart = ThreePeriods();
 		var p = Profiles(Run(chart, new AcmeTPOClassic())).Single();
 
 		var opens = p.Levels.SelectMany(l => l.Value.Where(t => t.FirstInPeriod).Select(t => l.Key * 0.25 + "/" + t.Period));
 		Assert.Equal(new[] { "100/0", "100.25/2", "100.5/1" }, opens);
+
+		// A full ETH part, Sunday 17:00 to Monday 08:30, has 31 periods: from W, the last is
+		// letter 22 + 30 = 52, which wraps twice to A. The RTH profile paints after it.
+		chart = Chart("ETH", PeriodType.Minute, 30);
+		for (int i = 1; i <= 32; i++)
+			Prints(chart, Monday.AddHours(-7 + i / 2.0), 100, 100.25);
+		var study = Run(chart, new AcmeTPO { StartBracketERTH = 22 });
+		chart.Paint();
+		Assert.Equal(31, Profiles(study)[0].PeriodCount);
+		// The licence stand-in's refusal is the only line logged.
+		Assert.Single(chart.LogLines);
+		var bracketForIndex = typeof(AcmeTPO).GetMethod("BracketForIndex", BindingFlags.Instance | BindingFlags.NonPublic);
+		Assert.Equal("A", bracketForIndex.Invoke(study, new object[] { 30, false }));
 	}
 
 	[Theory]

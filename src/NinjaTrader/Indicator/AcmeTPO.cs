@@ -903,7 +903,7 @@ namespace NinjaTrader.Indicator
 			if( isRTH )
 			{
 				// Start offsets shift the letter sequence. An index that passes the end wraps
-				// once, so this relies on start + index being less than twice Brackets.Length.
+				// back to 'A' as often as it needs to.
 				index += startBracketRTH;
 			}
 			if( !isRTH )
@@ -912,7 +912,7 @@ namespace NinjaTrader.Indicator
 			}
 			if( index > Brackets.Length - 1 )
 			{
-				index -= Brackets.Length;
+				index %= Brackets.Length;
 			}
 			return Brackets[index];
 		}
