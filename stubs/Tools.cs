@@ -12,7 +12,8 @@ namespace NinjaTrader.Gui.Tools
 		static string folder;
 		static readonly List<string> played = new List<string>();
 
-		// The host's sounds folder; by default "sounds" beside the entry assembly.
+		// The host's sounds folder; by default "sounds" beside the entry assembly, where the build
+		// copies stubs/sounds/.
 		public static string Folder
 		{
 			get

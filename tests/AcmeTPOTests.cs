@@ -128,10 +128,6 @@ public class AcmeTPOTests
 	[InlineData(typeof(AcmeTPOClassic))]
 	public void NewHighAndLowSoundsPlayInRealTimeAfterTheIB(Type type)
 	{
-		Sounds.Folder = Path.Combine(Path.GetTempPath(), "acmetpo-sounds-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(Sounds.Folder);
-		File.WriteAllText(Path.Combine(Sounds.Folder, "high.wav"), "");
-		File.WriteAllText(Path.Combine(Sounds.Folder, "low.wav"), "");
 		Sounds.Played.Clear();
 
 		var chart = Chart("RTH", PeriodType.Minute, 30);
@@ -140,14 +136,12 @@ public class AcmeTPOTests
 		chart.AddTick(Monday.AddHours(9.6), 104, 1);
 		chart.AddTick(Monday.AddHours(9.7), 101, 1);
 		chart.AddTick(Monday.AddHours(9.8), 102.5, 1);
-		var study = (Indicator)Activator.CreateInstance(type);
-		study.GetType().GetProperty("NewHighSound").SetValue(study, "high.wav");
-		study.GetType().GetProperty("NewLowSound").SetValue(study, "low.wav");
-		Start(chart, study);
+		Start(chart, (Indicator)Activator.CreateInstance(type));
 		chart.Replay(Monday.AddHours(9.55));
 
-		// The historical new high of the IB stays silent.
-		Assert.Equal(new[] { "high.wav", "low.wav" }, Sounds.Played.ConvertAll(Path.GetFileName));
+		// The default sounds, from the host's sounds folder; the historical new high of the IB
+		// stays silent.
+		Assert.Equal(new[] { "Alert1.wav", "Alert2.wav" }, Sounds.Played.ConvertAll(Path.GetFileName));
 	}
 
 	[Theory]

@@ -47,11 +47,19 @@ public class SettingsAndLicenceTests
 		Assert.ThrowsAny<Exception>(() => bracket.ConvertFromInvariantString("AA"));
 
 		Sounds.Folder = Path.Combine(Path.GetTempPath(), "acmetpo-sounds-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(Sounds.Folder);
-		foreach (string file in new[] { "b.wav", "a.wav", "notes.txt" })
-			File.WriteAllText(Path.Combine(Sounds.Folder, file), "");
-		var sound = properties["NewHighSound"].Converter;
-		Assert.Equal(new[] { "None", "a.wav", "b.wav" }, sound.GetStandardValues().Cast<string>());
+		try
+		{
+			Directory.CreateDirectory(Sounds.Folder);
+			foreach (string file in new[] { "b.wav", "a.wav", "notes.txt" })
+				File.WriteAllText(Path.Combine(Sounds.Folder, file), "");
+			var sound = properties["NewHighSound"].Converter;
+			Assert.Equal(new[] { "None", "a.wav", "b.wav" }, sound.GetStandardValues().Cast<string>());
+		}
+		finally
+		{
+			// Back to the host's own sounds folder.
+			Sounds.Folder = null;
+		}
 	}
 
 	[Fact]
