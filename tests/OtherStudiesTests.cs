@@ -17,16 +17,26 @@ public class OtherStudiesTests
 		Prints(chart, Monday.AddHours(33), 100.5, 102);
 		Prints(chart, Monday.AddDays(7).AddHours(9), 101, 104);
 		Prints(chart, Monday.AddDays(14).AddHours(9), 102, 103);
+		// 100 to 100.75 is an odd number of ticks; the lowest row, 100, is the widest.
+		Prints(chart, Monday.AddDays(21).AddHours(9), 100, 100.75);
+		Prints(chart, Monday.AddDays(21).AddHours(9.5), 100);
+		Prints(chart, Monday.AddDays(21).AddHours(10), 100);
 		var study = Run(chart, new AcmeTPOEvolution { MondayColor = Color.Khaki, TuesdayColor = Color.Plum });
 		chart.Paint();
 		var profiles = (System.Collections.IList)Get(study, "profiles");
 		var first = (AcmeTPOEvolution.ATPOProfile)profiles[0];
 		var third = (AcmeTPOEvolution.ATPOProfile)profiles[2];
+		var fourth = (AcmeTPOEvolution.ATPOProfile)profiles[3];
 
-		Assert.Equal(3, profiles.Count);
+		Assert.Equal(4, profiles.Count);
 		Assert.Equal(Monday.AddHours(9), first.StartTime);
 		Assert.Equal(Monday.AddHours(33), first.EndTime);
 		Assert.Equal(12, first.TotalTPOs);
+		// The POC is the widest row nearest the middle, on either side, and its width is kept.
+		Assert.Equal(101, first.POC);
+		Assert.Equal(2, first.POCWidth);
+		Assert.Equal(100, fourth.POC);
+		Assert.Equal(3, fourth.POCWidth);
 		// 100 was traded on Monday only, 102 on Tuesday only.
 		Assert.Equal(Color.Khaki, first.Levels[100][0].ProfileColor);
 		Assert.Equal(Color.Plum, first.Levels[102][0].ProfileColor);
@@ -34,6 +44,14 @@ public class OtherStudiesTests
 		// Averages of the two weeks before: ranges 2 and 3, 12 and 13 TPOs.
 		Assert.Equal(2.5, third.Averages.BarRange);
 		Assert.Equal(12.5, third.Averages.TotalTPOs);
+
+		// With a 0.1 tick, the POC four ticks above the middle (100.20) is found.
+		chart = Chart("Default 24/7", PeriodType.Week, 1, 0.1);
+		Prints(chart, Monday.AddHours(9), 99.9, 100.6);
+		Prints(chart, Monday.AddHours(9.5), 100.6);
+		Prints(chart, Monday.AddHours(10), 100.6);
+		var tenths = (AcmeTPOEvolution.ATPOProfile)((System.Collections.IList)Get(Run(chart, new AcmeTPOEvolution()), "profiles"))[0];
+		Assert.Equal(100.6, tenths.POC);
 	}
 
 	[Fact]

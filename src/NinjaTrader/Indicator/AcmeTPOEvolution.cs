@@ -345,18 +345,20 @@ namespace NinjaTrader.Indicator
     			if (levels.TryGetValue(Mid, out prints) && prints.Count == PeriodMax)
     			{
     				POC = Mid;
+    				POCWidth = prints.Count;
     				return;
     			}
     			
     			// worst case counting
     			double tick = instrument.TickSize;
-    			// The search covers only the distance from Mid to High. That also spans Mid to
-    			// Low, because Mid sits halfway between them.
-    			int ticks = (int)((High - Mid) / tick);
+    			// The search covers the longer of Mid to High and Mid to Low: Mid is rounded to the
+    			// tick, so on an odd number of ticks one side is a tick longer.
+    			int ticks = (int)Math.Round(Math.Max(High - Mid, Mid - Low) / tick);
     			for (int i = 0; i <= ticks; i++)
     			{
-    				double up = Mid + tick * i;
-    				double down = Mid - tick * i;
+    				// Snapped to the tick grid, as the rounded level keys are.
+    				double up = instrument.Round2TickSize(Mid + tick * i);
+    				double down = instrument.Round2TickSize(Mid - tick * i);
     				if (levels.TryGetValue(up, out prints) && prints.Count == PeriodMax)
     				{
     					POC = up;
@@ -391,6 +393,8 @@ namespace NinjaTrader.Indicator
     			{
     				return;
     			}
+    			// The POC row's TPOs count toward the 70%.
+    			va = prices.Count;
     			
     			double tick = instrument.TickSize;
     			int ticks = (int)((High - Low) / tick);
@@ -1306,6 +1310,12 @@ namespace NinjaTrader.Indicator
     			summaryFont.Dispose();
     		if (summaryBrush != null)
     			summaryBrush.Dispose();
+    		if (centerFormat != null)
+    			centerFormat.Dispose();
+    		if (leftFormat != null)
+    			leftFormat.Dispose();
+    		if (rightFormat != null)
+    			rightFormat.Dispose();
     	}
 
     	/// <summary>
