@@ -169,7 +169,7 @@ namespace NinjaTrader.Indicator
 			bracketBrush 				= new SolidBrush(bracketLetterColor);
 			// The font height in pixels equals the TPO block width, so bracket letters scale with
 			// the blocks.
-			bracketFont                	= new Font("Lucinda Console" ,
+			bracketFont                	= new Font("Lucida Console" ,
 													tpoBlockWidth , 
 													bracketFontBold ? FontStyle.Bold : FontStyle.Regular, 
 													GraphicsUnit.Pixel );

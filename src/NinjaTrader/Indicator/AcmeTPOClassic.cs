@@ -156,7 +156,7 @@ namespace NinjaTrader.Indicator {
 			}
 
 			// formatting
-			bracketFont					= new Font("Lucinda Console", (float) tpoBlockWidth, bracketFontBold ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Pixel);
+			bracketFont					= new Font("Lucida Console", (float) tpoBlockWidth, bracketFontBold ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Pixel);
 			bracketBrush				= new SolidBrush(singleColor);
 			summaryBrush				= new SolidBrush(summaryColor);
 			vapBrush					= new SolidBrush(ChartControl.BackColor);
@@ -193,9 +193,13 @@ namespace NinjaTrader.Indicator {
 				volumeProfileBrush.Dispose();
 			}
 
+			if (vapFormat != null) {
+				vapFormat.Dispose();
+			}
+
 			// The colours are put back under the same condition that blanked them, so hidden bars
-			// come back when the study is removed.
-			if (!showPriceBars) {
+			// come back when the study is removed; on other bar types OnStartUp returned first.
+			if (!showPriceBars && Bars.BarsType.PeriodType == PeriodType.Minute) {
 				ChartControl.UpColor					= lastUpColor;
 				ChartControl.DownColor					= lastDownColor;
 				ChartControl.ChartStyle.Pen.Color		= lastPen;
@@ -274,10 +278,13 @@ namespace NinjaTrader.Indicator {
 						} else if (Low[1] > Low[2]) {
 							current.HistoricalRotationFactor	+= 1;
 						}
-					} else {
-						// Within a forming bar, the live bar is scored on top of the committed
-						// historical total. The result goes only to RealtimeRotationFactor, so it
-						// is never counted twice when the bar closes.
+					}
+
+					if (!FirstTickOfBar || Historical) {
+						// Within a forming bar, and on a historical bar, whose one update is its
+						// first tick, the live bar is scored on top of the committed historical
+						// total. The result goes only to RealtimeRotationFactor, so it is never
+						// counted twice when the bar closes.
 						int rf					= current.HistoricalRotationFactor;
 
 						if (High[0] > High[1]) {
@@ -2516,10 +2523,10 @@ namespace NinjaTrader.Indicator {
 
 				int pl					= LevelForPrice(VPOC.Price);
 
-				// These are the candidate prices one tick above and one tick below the VPOC. A
+				// These are the candidate prices of the levels above and below the VPOC level. A
 				// price is written into VAHigh or VALow only after its level has been absorbed.
-				double ap				= VPOC.Price + ts;
-				double bp				= VPOC.Price - ts;
+				double ap				= CenterPriceForLevel(pl + 1);
+				double bp				= CenterPriceForLevel(pl - 1);
 
 				// The expansion walks level keys outward from the VPOC level. The upper side grows
 				// through hl and the lower side through ll, and each side advances independently.

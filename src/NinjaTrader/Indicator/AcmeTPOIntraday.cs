@@ -399,13 +399,16 @@ namespace NinjaTrader.Indicator {
       bracketBrush = new SolidBrush(bracketLetterColor);
       // The bracket font height follows the TPO block width in pixels, and Plot measures its "O"
       // to size daily blocks.
-      bracketFont = new Font("Lucinda Console", tpoBlockWidth,
+      bracketFont = new Font("Lucida Console", tpoBlockWidth,
         (bracketFontBold ? System.Drawing.FontStyle.Bold : System.Drawing.FontStyle.Regular), GraphicsUnit.Pixel);
     }
 
     protected override void OnTermination() {
       if (tpoBrush != null) tpoBrush.Dispose();
       if (summaryBrush != null) summaryBrush.Dispose();
+      if (boundingBoxPen != null) boundingBoxPen.Dispose();
+      if (bracketBrush != null) bracketBrush.Dispose();
+      if (bracketFont != null) bracketFont.Dispose();
 
       // This returns the chart's own bar colors when the indicator is removed, because they were
       // changed on the shared ChartControl.

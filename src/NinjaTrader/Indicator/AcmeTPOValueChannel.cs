@@ -133,8 +133,8 @@ namespace NinjaTrader.Indicator
         }
 
         /// <summary>
-        /// Releases the GDI pen and brush created in OnStartUp. Null checks cover a run that
-        /// returned before they were made.
+        /// Releases the GDI pen, brush and string format created in OnStartUp. Null checks cover a
+        /// run that returned before they were made.
         /// </summary>
         protected override void OnTermination()
         {
@@ -148,6 +148,12 @@ namespace NinjaTrader.Indicator
             {
                 channelBrush.Dispose();
                 channelBrush = null;
+            }
+
+            if (formatChannel != null)
+            {
+                formatChannel.Dispose();
+                formatChannel = null;
             }
 
             base.OnTermination();
@@ -503,8 +509,6 @@ namespace NinjaTrader.Indicator
 
                 base.Plot(graphics, bounds, min, max);
             }
-
-            base.Plot(graphics, bounds, min, max);
         }
 
         /// <summary>
