@@ -668,20 +668,20 @@ namespace NinjaTrader.Indicator
 					            if( showYDONLevels && profile.ETHHigh != double.MinValue &&
 					                profile.ETHLow != double.MaxValue )
 					            {
-						            List<TPO> dummy        	= null;
+						            List<TPO> levelTPOs    	= null;
 						            float overnightX       	= startX;
 						            // In Profile style the ONH and ONL lines start after the TPOs
 						            // already printed at that level, so they do not cover the
 						            // blocks.
-						            if( profile.Levels.TryGetValue(LevelForPrice(profile.ETHHigh) ,out dummy) )
+						            if( profile.Levels.TryGetValue(LevelForPrice(profile.ETHHigh) ,out levelTPOs) )
 						            {
-										overnightX             	= startX + (DisplayStyle == ATPODisplayStyle.Profile ? dummy.Count * adjWidth : 0);
+										overnightX             	= startX + (DisplayStyle == ATPODisplayStyle.Profile ? levelTPOs.Count * adjWidth : 0);
 									}
 						            DrawProfileLevel(graphics, profile.ETHHigh, onColor, "ONH", labelX, overnightX , endX, profile == current, showSessionLines);
 						            overnightX             	= startX;
-						            if( profile.Levels.TryGetValue(LevelForPrice(profile.ETHLow) ,out dummy) )
+						            if( profile.Levels.TryGetValue(LevelForPrice(profile.ETHLow) ,out levelTPOs) )
 						            {
-										overnightX             	= startX + (DisplayStyle == ATPODisplayStyle.Profile ? dummy.Count * adjWidth : 0);	
+										overnightX             	= startX + (DisplayStyle == ATPODisplayStyle.Profile ? levelTPOs.Count * adjWidth : 0);	
 						            }
 						            DrawProfileLevel(graphics, profile.ETHLow, onColor, "ONL", labelX, overnightX, endX, profile == current, showSessionLines);
 					            }
@@ -704,7 +704,7 @@ namespace NinjaTrader.Indicator
 				            }
 			            }
 			            // Initialize for next drawing pass
-			            int      vaQueueLast        = 0;
+			            int      lastPriceTPOs      = 0;
 			            double   minDrawpoint       = double.MaxValue;
 			            double   maxDrawpoint       = double.MinValue;
 			            // Draw levels.
@@ -718,10 +718,8 @@ namespace NinjaTrader.Indicator
 				            // level 10: price 5.0, top 5.5, bottom 5.0.
 				            double top                      = price + TickSize * ticksPerLevel;
 				            double bottom                   = top - ticksPerLevel * TickSize;
-				            double mid                      = (top + bottom) / 2.0;
 				            float y                      = ChartControl.GetYByValue(this , top - TickSize / 2.0);
 				            float rectHeight             = ChartControl.GetYByValue(this , bottom - TickSize / 2.0) - y;
-				            float ml                     = ChartControl.GetYByValue(this , mid);
 				            int row                         = 0;
 				            // Draw TPO shapes
 				            printList                       = profile.Levels[level];
@@ -809,7 +807,7 @@ namespace NinjaTrader.Indicator
 				            // last-price marker goes in Profile style.
 				            if( profile == current && level == LevelForPrice(lastPrice) )
 				            {
-					            vaQueueLast                 = printList.Count;
+					            lastPriceTPOs               = printList.Count;
 				            }
 			            }
 			            if( profile == current ) 
@@ -822,7 +820,7 @@ namespace NinjaTrader.Indicator
 				            }
 				            else if( DisplayStyle == ATPODisplayStyle.Profile )
 				            {
-					            float lastX       = startX + vaQueueLast * adjWidth;
+					            float lastX       = startX + lastPriceTPOs * adjWidth;
 					            graphics.DrawString("◀" , labelFont , summaryBrush , lastX + lastSize.Width , ChartControl.GetYByValue(this , lastPrice) , centerFormat);
 				            }
 			            }
@@ -834,14 +832,13 @@ namespace NinjaTrader.Indicator
 				            {
 					            if( profile.ArePivotsSet )
 					            {
-						            float      pivotQ0     = startX;
-						            DrawProfileLevelSpecial(graphics, profile.PP, ppColor , "PP" , pivotQ0 , startX , endX , profile == current);
-						            DrawProfileLevelSpecial(graphics, profile.S1, s1Color , "S1" , pivotQ0 , startX , endX , profile == current);
-						            DrawProfileLevelSpecial(graphics, profile.R1, r1Color , "R1" , pivotQ0 , startX , endX , profile == current);
-						            DrawProfileLevelSpecial(graphics, profile.S2, s2Color , "S2" , pivotQ0 , startX , endX , profile == current);
-						            DrawProfileLevelSpecial(graphics, profile.R2, r2Color , "R2" , pivotQ0 , startX , endX , profile == current);
-						            DrawProfileLevelSpecial(graphics, profile.S3, s3Color , "S3" , pivotQ0 , startX , endX , profile == current);
-						            DrawProfileLevelSpecial(graphics, profile.R3, r3Color , "R3" , pivotQ0 , startX , endX , profile == current);
+						            DrawProfileLevelSpecial(graphics, profile.PP, ppColor , "PP" , startX , startX , endX , profile == current);
+						            DrawProfileLevelSpecial(graphics, profile.S1, s1Color , "S1" , startX , startX , endX , profile == current);
+						            DrawProfileLevelSpecial(graphics, profile.R1, r1Color , "R1" , startX , startX , endX , profile == current);
+						            DrawProfileLevelSpecial(graphics, profile.S2, s2Color , "S2" , startX , startX , endX , profile == current);
+						            DrawProfileLevelSpecial(graphics, profile.R2, r2Color , "R2" , startX , startX , endX , profile == current);
+						            DrawProfileLevelSpecial(graphics, profile.S3, s3Color , "S3" , startX , startX , endX , profile == current);
+						            DrawProfileLevelSpecial(graphics, profile.R3, r3Color , "R3" , startX , startX , endX , profile == current);
 					            }
 				            }
 			            }
