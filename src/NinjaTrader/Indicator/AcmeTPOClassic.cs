@@ -156,7 +156,7 @@ namespace NinjaTrader.Indicator {
 			}
 
 			// formatting
-			bracketFont					= new Font("Lucida Console", (float) tpoBlockWidth, bracketFontBold ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Pixel);
+			bracketFont					= new Font("Lucida Console", tpoBlockWidth, bracketFontBold ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Pixel);
 			bracketBrush				= new SolidBrush(singleColor);
 			summaryBrush				= new SolidBrush(summaryColor);
 			vapBrush					= new SolidBrush(ChartControl.BackColor);
@@ -307,7 +307,7 @@ namespace NinjaTrader.Indicator {
 
 				// The anchor is always the primary series' bar index, even for secondary-series
 				// updates. This keeps TPO and volume profiles keyed to the same chart bar.
-				int barsBack					= CurrentBars[0];
+				int barIndex					= CurrentBars[0];
 
 				#region Tick-based session start detection
 
@@ -322,13 +322,13 @@ namespace NinjaTrader.Indicator {
 
 						// The ETH profile is created ending at the next RTH begin. This leaves the
 						// RTH part of the day to the profile created in the branch below.
-						CreateProfile(barsBack, barsBack, BarStartForEnd(Time[0]), nextRTHBegin, Open[0], tickDecimals, false);
-					} else if (Time[0] > nextRTHBegin && FirstTickOfBar && current.IsRTH == false && current.AnchorBar != barsBack) {
+						CreateProfile(barIndex, barIndex, BarStartForEnd(Time[0]), nextRTHBegin, Open[0], tickDecimals, false);
+					} else if (Time[0] > nextRTHBegin && FirstTickOfBar && current.IsRTH == false && current.AnchorBar != barIndex) {
 						DateTime nextBegin	= DateTime.Now;
 						DateTime nextEnd	= DateTime.Now;
 			            instrumentSession.GetNextBeginEnd(Time[0], ref nextBegin, ref nextEnd);
 
-						CreateProfile(barsBack, barsBack, nextBegin, nextEnd, Open[0], tickDecimals, true);
+						CreateProfile(barIndex, barIndex, nextBegin, nextEnd, Open[0], tickDecimals, true);
 					}
 				} else if (sessionMode == SessionMode.Combined) {
 					// In combined mode one profile covers the whole bar session. The anchor check
@@ -336,19 +336,19 @@ namespace NinjaTrader.Indicator {
 					// once.
 					if (Bars.FirstBarOfSession && FirstTickOfBar) {
 						// the main session here is the ETH, and we have all session actual and anchor times here
-						if (current == null || current.AnchorBar != barsBack) {
+						if (current == null || current.AnchorBar != barIndex) {
 							DateTime nextBegin	= DateTime.Now;
 							DateTime nextEnd	= DateTime.Now;
 							barSession.GetNextBeginEnd(Time[0], ref nextBegin, ref nextEnd);
 
-							CreateProfile(barsBack, barsBack, nextBegin, nextEnd, Open[0], tickDecimals, true);
+							CreateProfile(barIndex, barIndex, nextBegin, nextEnd, Open[0], tickDecimals, true);
 						}
 					}
 				}
 
 				#endregion
 
-				AddTPOPrint(Time[0], Open[0], High[0], Low[0], Close[0], barsBack, barsBack, FirstTickOfBar);
+				AddTPOPrint(Time[0], Open[0], High[0], Low[0], Close[0], barIndex, barIndex, FirstTickOfBar);
 			}
 
 			#endregion
@@ -356,7 +356,7 @@ namespace NinjaTrader.Indicator {
 			#region Volume data
 
 			else if (BarsInProgress == 1) {
-				int barsBack					= CurrentBars[0];
+				int barIndex					= CurrentBars[0];
 
 				#region Tick-based session start detection
 
@@ -379,27 +379,27 @@ namespace NinjaTrader.Indicator {
 						// end or the RTH begin computed by the primary series.
 						DateTime etEnd			= nextEnd < nextRTHBegin ? nextEnd : nextRTHBegin;
 
-						volumeCurrent			= new ATPOVProfile(Instrument.MasterInstrument, ticksPerLevel, barsBack, Time[0], etEnd, Open[0], tickDecimals, false);
+						volumeCurrent			= new ATPOVProfile(Instrument.MasterInstrument, ticksPerLevel, barIndex, Time[0], etEnd, Open[0], tickDecimals, false);
 						volumeCurrent.ValueAreaWidth	= vpVAWidthScaled;
 						volumeProfiles.Add(volumeCurrent);
-					} else if (Time[0] >= vpNextRTHBegin && volumeCurrent != null && volumeCurrent.IsRTH == false && volumeCurrent.AnchorBar != barsBack) {
+					} else if (Time[0] >= vpNextRTHBegin && volumeCurrent != null && volumeCurrent.IsRTH == false && volumeCurrent.AnchorBar != barIndex) {
 						DateTime nextBegin		= DateTime.Now;
 						DateTime nextEnd		= DateTime.Now;
 						instrumentSession.GetNextBeginEnd(Time[0], ref nextBegin, ref nextEnd);
 
-						volumeCurrent			= new ATPOVProfile(Instrument.MasterInstrument, ticksPerLevel, barsBack, nextBegin, nextEnd, Open[0], tickDecimals, true);
+						volumeCurrent			= new ATPOVProfile(Instrument.MasterInstrument, ticksPerLevel, barIndex, nextBegin, nextEnd, Open[0], tickDecimals, true);
 						volumeCurrent.ValueAreaWidth	= vpVAWidthScaled;
 						volumeProfiles.Add(volumeCurrent);
 					}
 				} else if (sessionMode == SessionMode.Combined) {
 					// the main session here is the ETH, and we have all session actual and anchor times here
 					if (Bars.FirstBarOfSession) {
-						if (volumeCurrent == null || volumeCurrent.AnchorBar != barsBack) {
+						if (volumeCurrent == null || volumeCurrent.AnchorBar != barIndex) {
 							DateTime nextBegin		= DateTime.Now;
 							DateTime nextEnd		= DateTime.Now;
 							barSession.GetNextBeginEnd(Time[0], ref nextBegin, ref nextEnd);
 
-							volumeCurrent			= new ATPOVProfile(Instrument.MasterInstrument, ticksPerLevel, barsBack, nextBegin, nextEnd, Open[0], tickDecimals, true);
+							volumeCurrent			= new ATPOVProfile(Instrument.MasterInstrument, ticksPerLevel, barIndex, nextBegin, nextEnd, Open[0], tickDecimals, true);
 							volumeCurrent.ValueAreaWidth	= vpVAWidthScaled;
 							volumeProfiles.Add(volumeCurrent);
 						}
@@ -461,7 +461,7 @@ namespace NinjaTrader.Indicator {
 			}
 		}
 
-		private void AddTPOPrint(DateTime ts, double open, double high, double low, double last, int period, int anchorBar, bool fip) {
+		private void AddTPOPrint(DateTime ts, double open, double high, double low, double last, int period, int anchorBar, bool firstInPeriod) {
 			if (current == null) {
 				return;
 			}
@@ -471,10 +471,10 @@ namespace NinjaTrader.Indicator {
 
 			// Every tick price between the bar's low and high is printed as one TPO. The price is
 			// re-rounded on each step so that floating-point drift cannot skip the high.
-			for (double o = low; o <= high; o = System.Math.Round(o + TickSize, tickDecimals)) {
+			for (double price = low; price <= high; price = System.Math.Round(price + TickSize, tickDecimals)) {
 				// A print is flagged as the bracket open only on the first tick of the bar, and
 				// only at the level holding the bar's open.
-				ATPOPrintType printType		= current.AddPrint(ts, o, period, anchorBar, fip && LevelForPrice(o) == LevelForPrice(open));
+				ATPOPrintType printType		= current.AddPrint(ts, price, period, anchorBar, firstInPeriod && LevelForPrice(price) == LevelForPrice(open));
 				// Only the first non-in-range result among the bar's prices is kept. This means
 				// one bar triggers at most one new-high or new-low sound.
 				if (printType != ATPOPrintType.InRange && lastPrintType == ATPOPrintType.InRange) {
@@ -535,10 +535,10 @@ namespace NinjaTrader.Indicator {
 
 			#endregion
 
-			SmoothingMode ms					= graphics.SmoothingMode;
+			SmoothingMode savedSmoothingMode	= graphics.SmoothingMode;
 			graphics.SmoothingMode				= SmoothingMode.HighQuality;
 
-			TextRenderingHint tm				= graphics.TextRenderingHint;
+			TextRenderingHint savedHint			= graphics.TextRenderingHint;
 			graphics.TextRenderingHint			= TextRenderingHint.ClearTypeGridFit;
 
 			#region Draw the profiles
@@ -605,10 +605,10 @@ namespace NinjaTrader.Indicator {
 
 						foreach (int nakedKey in nakedKeys) {
 							ATPOProfile np			= nakedPOCs[nakedKey];
-							double nlpPrice			= np.POC;
+							double pocPrice			= np.POC;
 							// Only earlier profiles can be un-nakedsed, and only by a later RTH
 							// profile whose high-to-low range covers the earlier POC price.
-							if (nakedKey < i && nlpPrice >= profile.Low && nlpPrice <= profile.High) {
+							if (nakedKey < i && pocPrice >= profile.Low && pocPrice <= profile.High) {
 								np.IsPOCNaked		= false;
 								nakedPOCs.Remove(nakedKey);
 							}
@@ -714,21 +714,19 @@ namespace NinjaTrader.Indicator {
 					}
 
 					if (showSessionLevels) {
-						float x1				= 0;
-						float x2				= profileX;
 
 						// overlapping ranges
 						if (profile.IsRTH || (!profile.IsRTH && showIBETH)) {
-							DrawProfileLevel(graphics, profile.IBHigh, ibColor, "IBH", x2, profileX + OffsetFor(profile, tpoWidth, profile.IBHigh) + x, nextX, profile == current, showSessionLines);
-							DrawProfileLevel(graphics, profile.IBLow, ibColor, "IBL", x2, profileX + OffsetFor(profile, tpoWidth, profile.IBLow) + x, nextX, profile == current, showSessionLines);
+							DrawProfileLevel(graphics, profile.IBHigh, ibColor, "IBH", profileX, profileX + OffsetFor(profile, tpoWidth, profile.IBHigh) + x, nextX, profile == current, showSessionLines);
+							DrawProfileLevel(graphics, profile.IBLow, ibColor, "IBL", profileX, profileX + OffsetFor(profile, tpoWidth, profile.IBLow) + x, nextX, profile == current, showSessionLines);
 						}
 
-						DrawProfileLevel(graphics, profile.High, hmlColor, "HoD", x2, profileX + OffsetFor(profile, tpoWidth, profile.High) + x, nextX, profile == current, showSessionLines);
-						DrawProfileLevel(graphics, profile.Mid, hmlColor, "Mid", x2, profileX + OffsetFor(profile, tpoWidth, profile.Mid) + x, nextX, profile == current, showSessionLines);
-						DrawProfileLevel(graphics, profile.Low, hmlColor, "LoD", x2, profileX + OffsetFor(profile, tpoWidth, profile.Low) + x, nextX, profile == current, showSessionLines);
+						DrawProfileLevel(graphics, profile.High, hmlColor, "HoD", profileX, profileX + OffsetFor(profile, tpoWidth, profile.High) + x, nextX, profile == current, showSessionLines);
+						DrawProfileLevel(graphics, profile.Mid, hmlColor, "Mid", profileX, profileX + OffsetFor(profile, tpoWidth, profile.Mid) + x, nextX, profile == current, showSessionLines);
+						DrawProfileLevel(graphics, profile.Low, hmlColor, "LoD", profileX, profileX + OffsetFor(profile, tpoWidth, profile.Low) + x, nextX, profile == current, showSessionLines);
 
-						DrawProfileLevel(graphics, profile.VAHigh, vaColor, "VAH", x2, profileX + OffsetFor(profile, tpoWidth, profile.VAHigh) + x, nextX, profile == current, showSessionLines);
-						DrawProfileLevel(graphics, profile.VALow, vaColor, "VAL", x2, profileX + OffsetFor(profile, tpoWidth, profile.VALow) + x, nextX, profile == current, showSessionLines);
+						DrawProfileLevel(graphics, profile.VAHigh, vaColor, "VAH", profileX, profileX + OffsetFor(profile, tpoWidth, profile.VAHigh) + x, nextX, profile == current, showSessionLines);
+						DrawProfileLevel(graphics, profile.VALow, vaColor, "VAL", profileX, profileX + OffsetFor(profile, tpoWidth, profile.VALow) + x, nextX, profile == current, showSessionLines);
 
 						// Naked POCs are extended to the chart's right edge, or to the margin if
 						// it is respected. They are skipped on the first render, when the naked
@@ -743,16 +741,16 @@ namespace NinjaTrader.Indicator {
 							if (displayStyle == ATPOCDisplayStyle.Letters
 								|| (displayStyle == ATPOCDisplayStyle.BarsCurrentOnly && profile != current)
 							) {
-								graphics.DrawLine(levelPen, x2 + x1, pocY, bounds.Right - endBuffer, pocY);
+								graphics.DrawLine(levelPen, profileX, pocY, bounds.Right - endBuffer, pocY);
 							} else if (displayStyle == ATPOCDisplayStyle.Bars
 								|| (displayStyle == ATPOCDisplayStyle.BarsCurrentOnly && profile == current)
 							) {
 								// In Bars mode the line starts at the same left shift that
 								// OffsetFor applies to the first profile.
-								graphics.DrawLine(levelPen, x2 - (profile.IsFirstOnChart ? !showPriceBars ? tpoWidth / 2 : tpoWidth : 0), pocY, bounds.Right - endBuffer, pocY);
+								graphics.DrawLine(levelPen, profileX - (profile.IsFirstOnChart ? !showPriceBars ? tpoWidth / 2 : tpoWidth : 0), pocY, bounds.Right - endBuffer, pocY);
 							}
 
-							DrawProfileLevel(graphics, profile.POC, pocColor, "POC", x2, x2 + OffsetFor(profile, tpoWidth, profile.POC) + x, nextX, profile == current, false);
+							DrawProfileLevel(graphics, profile.POC, pocColor, "POC", profileX, profileX + OffsetFor(profile, tpoWidth, profile.POC) + x, nextX, profile == current, false);
 							if (showNakedPOCPrices) {
 								RenderExtendedLineLabel(graphics, bounds, profile.POC, pocColor, summaryBrush.Color);
 							}
@@ -769,21 +767,21 @@ namespace NinjaTrader.Indicator {
 								|| (displayStyle == ATPOCDisplayStyle.BarsCurrentOnly && profile != current)
 							) {
 								// A POC that is not naked stops at the next profile's start.
-								graphics.DrawLine(levelPen, x2  + x1, pocY, nextX, pocY);
+								graphics.DrawLine(levelPen, profileX, pocY, nextX, pocY);
 							} else if (displayStyle == ATPOCDisplayStyle.Bars
 								|| (displayStyle == ATPOCDisplayStyle.BarsCurrentOnly && profile == current)
 							) {
-								graphics.DrawLine(levelPen, x2 - (profile.IsFirstOnChart ? !showPriceBars ? tpoWidth / 2 : tpoWidth : 0), pocY, nextX, pocY);
+								graphics.DrawLine(levelPen, profileX - (profile.IsFirstOnChart ? !showPriceBars ? tpoWidth / 2 : tpoWidth : 0), pocY, nextX, pocY);
 							}
 
-							DrawProfileLevel(graphics, profile.POC, pocColor, "POC", x2, x2 + OffsetFor(profile, tpoWidth, profile.POC) + x, nextX, profile == current, false);
+							DrawProfileLevel(graphics, profile.POC, pocColor, "POC", profileX, profileX + OffsetFor(profile, tpoWidth, profile.POC) + x, nextX, profile == current, false);
 						}
 
-						DrawProfileLevel(graphics, profile.Open, openColor, "Open", x2, profileX + OffsetFor(profile, tpoWidth, profile.Open) + x, nextX, profile == current, showSessionLines);
+						DrawProfileLevel(graphics, profile.Open, openColor, "Open", profileX, profileX + OffsetFor(profile, tpoWidth, profile.Open) + x, nextX, profile == current, showSessionLines);
 						// The close level is labelled only on completed sessions. The live session
 						// has no close yet.
 						if (profile != current) {
-							DrawProfileLevel(graphics, profile.Last, openColor, "Close", profileX, x2 + OffsetFor(profile, tpoWidth, profile.Last) + x, nextX, profile == current, showSessionLines);
+							DrawProfileLevel(graphics, profile.Last, openColor, "Close", profileX, profileX + OffsetFor(profile, tpoWidth, profile.Last) + x, nextX, profile == current, showSessionLines);
 						}
 
 						#endregion
@@ -799,7 +797,7 @@ namespace NinjaTrader.Indicator {
 
 					// The POC is rounded so that the exact equality test against level prices
 					// below is not defeated by floating-point noise.
-					double rp					= Math.Round(profile.POC, tickDecimals);
+					double roundedPOC			= Math.Round(profile.POC, tickDecimals);
 
 					foreach (int level in profile.Levels.Keys) {
 						double price			= PriceForLevel(level);
@@ -809,12 +807,10 @@ namespace NinjaTrader.Indicator {
 						double high				= price + TickSize * ticksPerLevel;
 						double low				= high - (ticksPerLevel * TickSize);
 
-						double prHalf			= (high + low) / 2;
 
-						float hY				= ChartControl.GetYByValue(this, high - TickSize / 2);
-						float lY				= ChartControl.GetYByValue(this, low - TickSize / 2) - hY;
+						float y					= ChartControl.GetYByValue(this, high - TickSize / 2);
+						float rectHeight		= ChartControl.GetYByValue(this, low - TickSize / 2) - y;
 
-						float lineHalf			= (float) ChartControl.GetYByValue(this, prHalf);
 
 						periodRow				= profile.Levels[level];
 
@@ -848,7 +844,7 @@ namespace NinjaTrader.Indicator {
 								maxDepth			= Math.Max(maxDepth, depth);
 								float depthStart	= profileX + depth * tpoWidth + x;
 
-								RectangleF bracketR	= RectangleF.FromLTRB(depthStart, hY, depthStart + tpoWidth, hY + lY);
+								RectangleF bracketR	= RectangleF.FromLTRB(depthStart, y, depthStart + tpoWidth, y + rectHeight);
 
 								if (blockStyle == ATPOCBlockStyle.Letters) {
 									string bracket	= BracketForIndex(
@@ -864,16 +860,16 @@ namespace NinjaTrader.Indicator {
 							} else if (displayStyle == ATPOCDisplayStyle.Letters
 								|| (displayStyle == ATPOCDisplayStyle.BarsCurrentOnly && profile != current)
 							) {
-							    RectangleF bracketR	= RectangleF.FromLTRB(xCoord, hY, xCoord + tpoWidth, hY + lY);
+							    RectangleF bracketR	= RectangleF.FromLTRB(xCoord, y, xCoord + tpoWidth, y + rectHeight);
 
 								if (blockStyle == ATPOCBlockStyle.Letters) {
-									string se		= BracketForIndex(
+									string bracket	= BracketForIndex(
 										price != profile.Open || bracketIdx != 0 ? tpo.Period : -1,
 										tpo.FirstInPeriod,
 										profile.IsRTH
 									);
 
-									graphics.DrawString(se, bracketFont, bracketBrush, bracketR, centerFormat);
+									graphics.DrawString(bracket, bracketFont, bracketBrush, bracketR, centerFormat);
 								} else if (blockStyle == ATPOCBlockStyle.Blocks) {
 									graphics.FillRectangle(bracketBrush, bracketR);
 								}
@@ -891,11 +887,11 @@ namespace NinjaTrader.Indicator {
 							lastTPOIndex		= periodRow.Count;
 						}
 
-						if (price > rp) {
+						if (price > roundedPOC) {
 							profile.UpTPOs		+= periodRow.Count;
-						} else if (price < rp) {
+						} else if (price < roundedPOC) {
 							profile.DownTPOs	+= periodRow.Count;
-						} else if (price == rp) {
+						} else if (price == roundedPOC) {
 							// The POC row count is assigned, not added, since only one level can
 							// equal the rounded POC.
 							profile.POCTPOs		= periodRow.Count;
@@ -940,12 +936,10 @@ namespace NinjaTrader.Indicator {
 								double high			= price + TickSize * ticksPerLevel;
 								double low			= high - (ticksPerLevel * TickSize);
 
-								double prHalf		= (high + low) / 2;
 
-								float hY			= ChartControl.GetYByValue(this, high - TickSize / 2);
-								float lY			= ChartControl.GetYByValue(this, low - TickSize / 2) - hY;
+								float y				= ChartControl.GetYByValue(this, high - TickSize / 2);
+								float rectHeight	= ChartControl.GetYByValue(this, low - TickSize / 2) - y;
 
-								float lineHalf		= (float) ChartControl.GetYByValue(this, prHalf);
 
 								float xCoord		= profileX + proX;
 								// Bar length and opacity scale with the level's share of the VPOC
@@ -968,30 +962,30 @@ namespace NinjaTrader.Indicator {
 									graphics.DrawLine(
 										levelPen,
 										xCoord + size,
-										(int) (hY + lY / 2),
+										(int) (y + rectHeight / 2),
 										nextX,
-										(int) (hY + lY / 2)
+										(int) (y + rectHeight / 2)
 									);
 								}
 
 								volumeProfileBrush.Color	= AcmeColor.Create(volumeBarMinOpacity + volumeRange * valFactor, vpBarColor);
 
-								graphics.FillRectangle(volumeProfileBrush, xCoord, hY, size, lY);
+								graphics.FillRectangle(volumeProfileBrush, xCoord, y, size, rectHeight);
 
 								// side text
-								if (volumeAtPriceStyle != ATPOVolumeAtPrice.None && showVolumeAtPrice && lY > 3) {
+								if (volumeAtPriceStyle != ATPOVolumeAtPrice.None && showVolumeAtPrice && rectHeight > 3) {
 									float sx		= xCoord + size;
 									// Minute data is shown in thousands with one decimal. For
 									// example, 12,345 shows as "12.3K". Tick data shows the exact
 									// count.
 									string s		= "◂" + (dataType == ATPOCDataType.Minute ? string.Format("{0:0.#}K", priceLevel.Volume / 1000d) : priceLevel.Volume.ToString());
 
-									using (Font sf	= new Font("Segoe UI Symbol", lY - 3, FontStyle.Regular, GraphicsUnit.Pixel)) {
+									using (Font sf	= new Font("Segoe UI Symbol", rectHeight - 3, FontStyle.Regular, GraphicsUnit.Pixel)) {
 										SizeF sz	= graphics.MeasureString(s, sf);
 										// The background-coloured box behind the text masks
 										// whatever is drawn underneath it.
-										graphics.FillRectangle(vapBrush, sx + 2, hY, sz.Width, lY);
-										graphics.DrawString(s, sf, summaryBrush, sx + 2, hY + lY / 2, vapFormat);
+										graphics.FillRectangle(vapBrush, sx + 2, y, sz.Width, rectHeight);
+										graphics.DrawString(s, sf, summaryBrush, sx + 2, y + rectHeight / 2, vapFormat);
 									}
 								}
 							}
@@ -1003,19 +997,19 @@ namespace NinjaTrader.Indicator {
 					#region Session summaries
 
 					if (profile == current) {
-						float cY				= 0;
+						float arrowX			= 0;
 						if (displayStyle == ATPOCDisplayStyle.Bars
 							|| (displayStyle == ATPOCDisplayStyle.BarsCurrentOnly && profile == current)
 						) {
-							cY					= profileX + tpoWidth * (maxDepth + 1) + x;
+							arrowX				= profileX + tpoWidth * (maxDepth + 1) + x;
 						} else if (displayStyle == ATPOCDisplayStyle.Letters
 							|| (displayStyle == ATPOCDisplayStyle.BarsCurrentOnly && profile != current)
 						) {
-							cY					= profileX + lastTPOIndex * tpoWidth + x;
+							arrowX				= profileX + lastTPOIndex * tpoWidth + x;
 						}
 
 						// current price arrow
-						graphics.DrawString("◀", labelFont, summaryBrush, cY + tpoWidth, ChartControl.GetYByValue(this, lastPrice), centerFormat);
+						graphics.DrawString("◀", labelFont, summaryBrush, arrowX + tpoWidth, ChartControl.GetYByValue(this, lastPrice), centerFormat);
 					}
 
 					// current scores, etc.
@@ -1073,8 +1067,8 @@ namespace NinjaTrader.Indicator {
 			} finally {
 				isFirstRendering				= false;
 
-				graphics.SmoothingMode			= ms;
-				graphics.TextRenderingHint		= tm;
+				graphics.SmoothingMode			= savedSmoothingMode;
+				graphics.TextRenderingHint		= savedHint;
 			}
 
 			#endregion
@@ -1104,9 +1098,9 @@ namespace NinjaTrader.Indicator {
 			return xOffset;
 		}
 
-		private string BracketForIndex(int index, bool fip, bool isRTH) {
+		private string BracketForIndex(int index, bool firstInPeriod, bool isRTH) {
 			// blank out opens
-			if (index < 0 || (fip && showBracketOpens)) {
+			if (index < 0 || (firstInPeriod && showBracketOpens)) {
 				return "O";
 			}
 
@@ -1164,7 +1158,7 @@ namespace NinjaTrader.Indicator {
 			int numDays				= ((int) (profile.EndTime - profile.StartTime).TotalDays) + 1;
 			// The number of bar-length periods in the session. For example, a 405-minute session
 			// on 30-minute bars over 1 day gives 13.
-			profile.PeriodCount		= (int) (profile.SessionLength.TotalMinutes * numDays / (double) period);
+			profile.PeriodCount		= (int) (profile.SessionLength.TotalMinutes * numDays / period);
 		}
 
 		private void DrawExtension(Graphics graphics, double lo, double hi, float x, Color color, bool isHi) {
@@ -1214,7 +1208,7 @@ namespace NinjaTrader.Indicator {
 			levelBrush.Color			= color;
 
 			string pstr					= string.Empty;
-			if (levelPriceStyle == ATPOCLevelPriceStyle.All || (levelPriceStyle == ATPOCLevelPriceStyle.CurrentOnly && isCurrent != false)) {
+			if (levelPriceStyle == ATPOCLevelPriceStyle.All || (levelPriceStyle == ATPOCLevelPriceStyle.CurrentOnly && isCurrent)) {
 				pstr					= Instrument.MasterInstrument.FormatPrice(price);
 			}
 
@@ -2422,8 +2416,8 @@ namespace NinjaTrader.Indicator {
 			private int								tickDecimals;
 			private MasterInstrument				instrument;
 
-			internal ATPOVProfile(MasterInstrument i, int tpl, int ab, DateTime st, DateTime et, double op, int tsd, bool isRTH) {
-				instrument				= i;
+			internal ATPOVProfile(MasterInstrument mi, int tpl, int ab, DateTime st, DateTime et, double op, int td, bool isRTH) {
+				instrument				= mi;
 
 				ticksPerLevel			= tpl;
 				AnchorBar				= ab;
@@ -2433,7 +2427,7 @@ namespace NinjaTrader.Indicator {
 
 				Open					= op;
 
-				tickDecimals			= tsd;
+				tickDecimals			= td;
 
 				IsRTH					= isRTH;
 
@@ -2447,23 +2441,23 @@ namespace NinjaTrader.Indicator {
 
 				Last					= c;
 
-				ATPOVLevel opl			= null;
+				ATPOVLevel priceLevel	= null;
 				int level				= LevelForPrice(price);
-				if (!Levels.TryGetValue(LevelForPrice(price), out opl)) {
-					opl					= new ATPOVLevel();
-					opl.Price			= price;
+				if (!Levels.TryGetValue(level, out priceLevel)) {
+					priceLevel			= new ATPOVLevel();
+					priceLevel.Price	= price;
 
-					Levels.Add(level, opl);
+					Levels.Add(level, priceLevel);
 				}
 
-				opl.Volume				+= v;
+				priceLevel.Volume		+= v;
 
 				TotalVolume				+= v;
 
 				// The VPOC moves only when a level strictly exceeds it. On equal volume the level
 				// that reached that total first stays the VPOC.
-				if (VPOC == null || opl.Volume > VPOC.Volume) {
-					VPOC				= opl;
+				if (VPOC == null || priceLevel.Volume > VPOC.Volume) {
+					VPOC				= priceLevel;
 				}
 
 				// keep updating the high
@@ -2478,24 +2472,24 @@ namespace NinjaTrader.Indicator {
 			}
 
 			internal void AddBar(DateTime time, double open, double hi, double lo, double close, double volume) {
-				double ts				= instrument.TickSize;
+				double tickSize			= instrument.TickSize;
 
-				// numBars is the bar's range in whole ticks. A 2-point bar with a 0.25 tick gives
+				// numTicks is the bar's range in whole ticks. A 2-point bar with a 0.25 tick gives
 				// 8, which means 9 distinct prices from low to high inclusive.
-				int numBars				= (int) ((hi - lo) / ts);
-				double bp				= lo;
+				int numTicks			= (int) ((hi - lo) / tickSize);
+				double price			= lo;
 				// The bar's volume is spread evenly across every tick price in its range, using
 				// integer division. For example, 1,000 contracts over 9 prices gives 111 per
 				// price, and the remaining 1 contract is dropped.
-				int volPortion			= (int) (volume / (numBars + 1));
+				int volPortion			= (int) (volume / (numTicks + 1));
 
-				// bp is re-rounded to the instrument's decimals on each step. Without this,
+				// price is re-rounded to the instrument's decimals on each step. Without this,
 				// repeated floating-point additions of the tick size would drift and could skip
 				// the high or create extra level keys.
-				while (bp <= hi) {
-					AddPrint(open, hi, lo, bp, volPortion, time);
+				while (price <= hi) {
+					AddPrint(open, hi, lo, price, volPortion, time);
 
-					bp					= Math.Round(bp + ts, tickDecimals);
+					price				= Math.Round(price + tickSize, tickDecimals);
 				}
 
 				// The close is added with zero volume so that Last reflects the close instead of
@@ -2511,100 +2505,101 @@ namespace NinjaTrader.Indicator {
 				VAHigh					= VPOC.Price;
 				VALow					= VPOC.Price;
 
-				double ts				= instrument.TickSize;
+				double tickSize			= instrument.TickSize;
 				// The target is the configured share of the session's total volume, truncated to
 				// an integer. For example, 10,000 contracts at a width of 0.682 gives a target of
 				// 6,820 contracts that the value area must cover.
-				int tar					= (int) (TotalVolume * ValueAreaWidth);
+				int target				= (int) (TotalVolume * ValueAreaWidth);
 
 				// The value area starts as the single VPOC level, so its volume counts toward the
 				// target before any neighbour is added.
-				long ao					= VPOC.Volume;
+				long vaVolume			= VPOC.Volume;
 
-				int pl					= LevelForPrice(VPOC.Price);
+				int pocLevel			= LevelForPrice(VPOC.Price);
 
 				// These are the candidate prices of the levels above and below the VPOC level. A
 				// price is written into VAHigh or VALow only after its level has been absorbed.
-				double ap				= CenterPriceForLevel(pl + 1);
-				double bp				= CenterPriceForLevel(pl - 1);
+				double abovePrice		= CenterPriceForLevel(pocLevel + 1);
+				double belowPrice		= CenterPriceForLevel(pocLevel - 1);
 
 				// The expansion walks level keys outward from the VPOC level. The upper side grows
-				// through hl and the lower side through ll, and each side advances independently.
-				int hl					= pl + 1;
-				int ll					= pl - 1;
+				// through upLevel and the lower side through downLevel, and each side advances
+				// independently.
+				int upLevel				= pocLevel + 1;
+				int downLevel			= pocLevel - 1;
 
-				ATPOVLevel hpl			= null;
-				ATPOVLevel lpl			= null;
+				ATPOVLevel above		= null;
+				ATPOVLevel below		= null;
 
 				// The loop bound is the session range in ticks. Each pass absorbs at least one
 				// level, so this is enough passes to cover every level between High and Low.
-				int numTicks			= (int) (Math.Round((High - Low), tickDecimals) / ts);
+				int numTicks			= (int) (Math.Round((High - Low), tickDecimals) / tickSize);
 
 				for (int i = 0; i <= numTicks; i++) {
-					// already covering tar
-					if (ao >= tar) {
+					// already covering target
+					if (vaVolume >= target) {
 						IsVASet			= true;
 
 						break;
 					}
 
 					// exhausted available prices
-					Levels.TryGetValue(hl, out hpl);
-					Levels.TryGetValue(ll, out lpl);
-					if (hpl != null && lpl != null) {
+					Levels.TryGetValue(upLevel, out above);
+					Levels.TryGetValue(downLevel, out below);
+					if (above != null && below != null) {
 						// The side with the larger neighbouring volume is absorbed first. This is
 						// the usual rule for growing a value area outward from the point of
 						// control.
-						if (hpl.Volume > lpl.Volume) {
+						if (above.Volume > below.Volume) {
 							// values
-							VAHigh		= ap;
-							ao			+= hpl.Volume;
+							VAHigh		= abovePrice;
+							vaVolume	+= above.Volume;
 
 							// prices
-							hl++;
-							ap			= CenterPriceForLevel(hl);
-						} else if (hpl.Volume < lpl.Volume) {
+							upLevel++;
+							abovePrice	= CenterPriceForLevel(upLevel);
+						} else if (above.Volume < below.Volume) {
 							// values
-							VALow		= bp;
-							ao			+= lpl.Volume;
+							VALow		= belowPrice;
+							vaVolume	+= below.Volume;
 
 							// prices
-							ll--;
-							bp			= CenterPriceForLevel(ll);
-						} else if (hpl.Volume == lpl.Volume) {
+							downLevel--;
+							belowPrice	= CenterPriceForLevel(downLevel);
+						} else if (above.Volume == below.Volume) {
 							// values
-							VAHigh		= ap;
-							ao			+= hpl.Volume;
+							VAHigh		= abovePrice;
+							vaVolume	+= above.Volume;
 
 							// prices
-							hl++;
-							ap			= CenterPriceForLevel(hl);
+							upLevel++;
+							abovePrice	= CenterPriceForLevel(upLevel);
 
 							// values
-							VALow		= bp;
-							ao			+= lpl.Volume;
+							VALow		= belowPrice;
+							vaVolume	+= below.Volume;
 
 							// prices
-							ll--;
-							bp			= CenterPriceForLevel(ll);
+							downLevel--;
+							belowPrice	= CenterPriceForLevel(downLevel);
 						}
-					} else if (hpl != null && lpl == null) {
+					} else if (above != null && below == null) {
 						// values
-						VAHigh			= ap;
-						ao				+= hpl.Volume;
+						VAHigh			= abovePrice;
+						vaVolume		+= above.Volume;
 
 						// prices
-						hl++;
-						ap				= CenterPriceForLevel(hl);
-					} else if (hpl == null && lpl != null) {
+						upLevel++;
+						abovePrice		= CenterPriceForLevel(upLevel);
+					} else if (above == null && below != null) {
 						// values
-						VALow			= bp;
-						ao				+= lpl.Volume;
+						VALow			= belowPrice;
+						vaVolume		+= below.Volume;
 
 						// prices
-						ll--;
-						bp				= CenterPriceForLevel(ll);
-					} else if (hpl == null && lpl == null) {
+						downLevel--;
+						belowPrice		= CenterPriceForLevel(downLevel);
+					} else if (above == null && below == null) {
 						break;
 					}
 				}
@@ -2616,13 +2611,13 @@ namespace NinjaTrader.Indicator {
 				// Levels group ticksPerLevel consecutive ticks under one integer key. With 4 ticks
 				// per level, ticks 100 to 103 all map to level 25; the integer division truncates
 				// toward zero, so negative tick counts group differently.
-				return (int) (tick / ticksPerLevel);
+				return tick / ticksPerLevel;
 			}
 
 			private double PriceForLevel(int level) {
 				// This returns the bottom price of a level. For example, level 25 with 4 ticks per
 				// level and a 0.25 tick is 25.0.
-				return (double) (level * instrument.TickSize * ticksPerLevel);
+				return level * instrument.TickSize * ticksPerLevel;
 			}
 
 			private double CenterPriceForLevel(int level) {
@@ -2634,7 +2629,7 @@ namespace NinjaTrader.Indicator {
 				// For grouped levels the centre is the level floor plus half the group in whole
 				// ticks. Level 25 with 4 ticks per level at 0.25 gives 25.0 + 2 × 0.25 = 25.5,
 				// rounded to tick size.
-				return instrument.Round2TickSize(PriceForLevel(level) + ((int) (ticksPerLevel / 2) * instrument.TickSize));
+				return instrument.Round2TickSize(PriceForLevel(level) + (ticksPerLevel / 2 * instrument.TickSize));
 			}
 		}
 
