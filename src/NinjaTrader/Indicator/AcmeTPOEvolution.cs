@@ -401,8 +401,8 @@ namespace NinjaTrader.Indicator
     			
     			List<TPO> up = null, down = null;
     			
-    			double iup = POC + tick;
-    			double idown = POC - tick;
+    			double upPrice = POC + tick;
+    			double downPrice = POC - tick;
     			
     			for (int i = 0; i <= ticks; i++)
     			{
@@ -412,42 +412,42 @@ namespace NinjaTrader.Indicator
     				up = null; down = null;
     				// Snapping to the tick grid keeps the candidate keys equal to the stored
     				// rounded keys even after tick steps have been added repeatedly.
-    				iup = instrument.Round2TickSize(iup);
-    				idown = instrument.Round2TickSize(idown);
-    				levels.TryGetValue(iup, out up);
-    				levels.TryGetValue(idown, out down);
+    				upPrice = instrument.Round2TickSize(upPrice);
+    				downPrice = instrument.Round2TickSize(downPrice);
+    				levels.TryGetValue(upPrice, out up);
+    				levels.TryGetValue(downPrice, out down);
     				
     				if (up != null && down != null)
     				{
     					if (up.Count > down.Count)
     					{
-    						VAHigh = iup;
+    						VAHigh = upPrice;
     						va += up.Count;
-    						iup += tick;
+    						upPrice += tick;
     					}
     					else if (up.Count < down.Count)
     					{
-    						VALow = idown;
+    						VALow = downPrice;
     						va += down.Count;
-		    				idown -= tick;
+		    				downPrice -= tick;
     					}
     					else if (up.Count == down.Count)
     					{
-		    				VAHigh = iup; va += up.Count; iup += tick;
-		    				VALow = idown; va += down.Count; idown -= tick;
+		    				VAHigh = upPrice; va += up.Count; upPrice += tick;
+		    				VALow = downPrice; va += down.Count; downPrice -= tick;
     					}
     					continue;
     				}
     				
     				if (up != null && down == null)
     				{
-    					VAHigh = iup; va += up.Count; iup += tick;
+    					VAHigh = upPrice; va += up.Count; upPrice += tick;
     					continue;
     				}
     				
     				if (up == null && down != null)
     				{
-    					VALow = idown; va += down.Count; idown -= tick;
+    					VALow = downPrice; va += down.Count; downPrice -= tick;
     					continue;
     				}
     				
@@ -1341,15 +1341,15 @@ namespace NinjaTrader.Indicator
 			{			
 				// The index of the primary bar currently forming. When it changes, the minute bars
 				// belong to a new week, month or year, so a new profile is started.
-				int ab = CurrentBars[0];
+				int anchorBar = CurrentBars[0];
 				// the first tick of the tpo period, create a profile
 				if (FirstTickOfBar)
 				{
-					if (current == null || current.AnchorBar != ab)
+					if (current == null || current.AnchorBar != anchorBar)
 					{
 						// Start and end times are both this bar's time, so the new profile's
 						// SessionLength is zero. The isRTH argument is always true here.
-						CreateProfile(ab, CurrentBars[1], Time[0], Time[0], Open[0], tickDecimals, true);
+						CreateProfile(anchorBar, CurrentBars[1], Time[0], Time[0], Open[0], tickDecimals, true);
 					}
 				}
 				
@@ -1357,7 +1357,7 @@ namespace NinjaTrader.Indicator
 				AddPrint(Time[0], Low[0], High[0], Close[0], CurrentBars[1]);
 				
 				// Shown only for live bars. It shows when the next TPO block will close.
-				if (showNextUpdate && !Historical && ab >= 0)
+				if (showNextUpdate && !Historical && anchorBar >= 0)
 				{
 					DrawTextFixed("NextUpdateAcmeTPOLongTerm", "Next Update: " + Time[0].AddMinutes(periodTPOs).ToShortTimeString(), nextUpdatePosition);
 				}
@@ -1381,7 +1381,7 @@ namespace NinjaTrader.Indicator
 			lastPrice = last;
 			
 			// add the bar to the profile (each tick's tpo's are the todal for the bar)
-			for (double price = low; price <= high; price = Math.Round((price += TickSize), tickDecimals))
+			for (double price = low; price <= high; price = Math.Round(price + TickSize, tickDecimals))
 			{
 				current.AddPrint(ts, price, period);
 			}
@@ -1410,17 +1410,17 @@ namespace NinjaTrader.Indicator
 		                           double open, int td, bool isRTH)
 		{
 			// create the profile
-			ATPOProfile p = new ATPOProfile(Instrument.MasterInstrument, et - st, 
+			ATPOProfile profile = new ATPOProfile(Instrument.MasterInstrument, et - st, 
 						     	       0, 
 						                ab, 
 						                pa, 
 						                st, 
 						                et,
 						                td);
-			p.Open = open;
+			profile.Open = open;
 			// Only the first profile created in this run has no predecessor.
-			p.IsFirstOnChart = current == null;
-			p.IsRTH = isRTH;
+			profile.IsFirstOnChart = current == null;
+			profile.IsRTH = isRTH;
 			
 			// Carries the previous non-regular-hours profile's range into the next regular-hours
 			// profile as its ETH high and low.
@@ -1428,13 +1428,13 @@ namespace NinjaTrader.Indicator
 			{
 				if (isRTH)
 				{
-					p.ETHHigh = current.High;
-					p.ETHLow = current.Low;
+					profile.ETHHigh = current.High;
+					profile.ETHLow = current.Low;
 				}
 			}
 			
-			profiles.Add(p);
-			current = p;
+			profiles.Add(profile);
+			current = profile;
 		}
 		
 		/// <summary>
@@ -1496,10 +1496,10 @@ namespace NinjaTrader.Indicator
 				
 			// The caller's smoothing and text settings are saved here and restored in finally, so
 			// changing them here does not affect other drawing on the chart.
-			SmoothingMode sm = graphics.SmoothingMode;
+			SmoothingMode savedSmoothingMode = graphics.SmoothingMode;
 			graphics.SmoothingMode = SmoothingMode.AntiAlias;
 			
-			TextRenderingHint trh = graphics.TextRenderingHint;
+			TextRenderingHint savedHint = graphics.TextRenderingHint;
 			graphics.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
 			
 			try
@@ -1527,14 +1527,14 @@ namespace NinjaTrader.Indicator
 					float lastPriceY = 0, lastPriceX = 0;
 					
 					// find the max, use bars from left up to "current" bar that's the width we want here
-					float width = Math.Max((int)((float)desiredWidth / (float)profile.PeriodMax), 1);
+					float width = Math.Max((int)((float)desiredWidth / profile.PeriodMax), 1);
 
 					foreach (double price in profile.Levels.Keys)
 					{
 						// Each row is one tick tall and centred on its price. The height is at
 						// least 1 px.
-						float middleY = ChartControl.GetYByValue(this, price + TickSize / 2);
-						float thisY = (int)Math.Max(1, ChartControl.GetYByValue(this, price - TickSize / 2) - middleY);
+						float topY = ChartControl.GetYByValue(this, price + TickSize / 2);
+						float rowHeight = (int)Math.Max(1, ChartControl.GetYByValue(this, price - TickSize / 2) - topY);
 						float priceY = ChartControl.GetYByValue(this, price);
 
 						int idx = 0;
@@ -1567,9 +1567,8 @@ namespace NinjaTrader.Indicator
 							// is period order.
 							float x = startX + idx*width;
 							
-							SolidBrush b = tpoBrush;
-							b.Color = c;
-							graphics.FillRectangle(b, x, middleY, width, thisY);
+							tpoBrush.Color = c;
+							graphics.FillRectangle(tpoBrush, x, topY, width, rowHeight);
 							
 							idx++;
 							// count totals every TPO drawn for this profile. It feeds the "∑" line
@@ -1679,9 +1678,9 @@ namespace NinjaTrader.Indicator
 					SizeF  mSize  = graphics.MeasureString(MARKER, labelFont);
 					float  legendWidth = graphics.MeasureString("  TPO Evolution  ", labelFont).Width;
 					
-					foreach (string l in legend.Keys)
+					foreach (string label in legend.Keys)
 					{
-						float width2 = mSize.Width + graphics.MeasureString("  " + l + "  ", labelFont).Width;
+						float width2 = mSize.Width + graphics.MeasureString("  " + label + "  ", labelFont).Width;
 						if (width2 > legendWidth)
 							legendWidth = width2;
 					}
@@ -1719,11 +1718,11 @@ namespace NinjaTrader.Indicator
 						float voffset = rect.Top + (height * 0.75f);
 						graphics.DrawString("  TPO Evolution", summaryFont, summaryBrush, rect.Left, voffset, leftFormat);
 						voffset += height;
-						foreach (string l in legend.Keys)
+						foreach (string label in legend.Keys)
 						{
-							levelBrush.Color = legend[l];
+							levelBrush.Color = legend[label];
 							graphics.DrawString(MARKER, labelFont, levelBrush, rect.Left, voffset, leftFormat);
-							graphics.DrawString(l + "  ", labelFont, summaryBrush, rect.Left + mSize.Width, voffset, leftFormat);
+							graphics.DrawString(label + "  ", labelFont, summaryBrush, rect.Left + mSize.Width, voffset, leftFormat);
 							voffset += height;
 						}
 						
@@ -1740,8 +1739,8 @@ namespace NinjaTrader.Indicator
 			}
 			finally
 			{
-				graphics.SmoothingMode = sm;
-				graphics.TextRenderingHint = trh;
+				graphics.SmoothingMode = savedSmoothingMode;
+				graphics.TextRenderingHint = savedHint;
 				base.Plot(graphics, bounds, min, max);
 			}
 		}
@@ -1839,7 +1838,7 @@ namespace NinjaTrader.Indicator
 			levelBrush.Color = color;
 			string txt = string.Empty;
 			if (levelPriceStyle == ATEvoLevelPriceStyle.All ||
-			    (levelPriceStyle == ATEvoLevelPriceStyle.CurrentOnly && isCurrent == true))
+			    (levelPriceStyle == ATEvoLevelPriceStyle.CurrentOnly && isCurrent))
 			{
 				txt = Instrument.MasterInstrument.FormatPrice(price);
 			}
