@@ -450,15 +450,15 @@ namespace NinjaTrader.Indicator {
     /// anchor 100 and a length of 10, nextStartIndex becomes 110, so this profile covers bars 100
     /// to 109 unless a session start cuts it short.
     /// </summary>
-    private void CreateProfile(int anchor, int endIdx,
+    private void CreateProfile(int anchor, int periodAnchor,
       DateTime start, DateTime end, double open, int td, bool isRTH) {
 
       // A session start creates a profile early and resets this count from that bar, so profile
       // boundaries realign to each session rather than running on from the previous one.
       nextStartIndex = anchor + profileLength;
 
-      var p = new ATPOProfile(Instrument.MasterInstrument, td, ticksPerLevel, (end - start),
-        ibDuration, 0, anchor, endIdx, start, end) {
+      var profile = new ATPOProfile(Instrument.MasterInstrument, td, ticksPerLevel, (end - start),
+        ibDuration, 0, anchor, periodAnchor, start, end) {
         EndBar = anchor,
         Open = open,
         IsFirstOnChart = (current == null),
@@ -467,8 +467,8 @@ namespace NinjaTrader.Indicator {
         ValueAreaWidth = vaWidthScaled
       };
 
-      profiles.Add(p);
-      current = p;
+      profiles.Add(profile);
+      current = profile;
     }
 
     public override void Plot(Graphics graphics, Rectangle bounds, double min, double max) {
@@ -477,17 +477,17 @@ namespace NinjaTrader.Indicator {
         return;
       }
 
-      SmoothingMode ssm = graphics.SmoothingMode;
+      SmoothingMode savedSmoothingMode = graphics.SmoothingMode;
       graphics.SmoothingMode = SmoothingMode.AntiAlias;
 
-      TextRenderingHint sth = graphics.TextRenderingHint;
+      TextRenderingHint savedHint = graphics.TextRenderingHint;
       graphics.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
 
       try {
-        List<TPO> _list = null;
+        List<TPO> tpos = null;
         ATPOProfile profile = null;
 
-        var o = graphics.MeasureString("O", bracketFont);
+        var charSize = graphics.MeasureString("O", bracketFont);
 
         for (int pIdx = 0; pIdx < profiles.Count; pIdx++) {
           profile = profiles[pIdx];
@@ -501,7 +501,7 @@ namespace NinjaTrader.Indicator {
           // 90% of a bar's spacing is shared among PeriodMax blocks, with a minimum of 1 pixel.
           // For example, a BarSpace of 10 and a PeriodMax of 3 gives 3 pixels per block.
           if (profileTerm == ProfileTerm.Intraday)
-            width = (int)o.Width;
+            width = (int)charSize.Width;
           else
             width = Math.Max(1, (ChartControl.BarSpace * 0.9f) / profile.PeriodMax);
 
@@ -527,18 +527,18 @@ namespace NinjaTrader.Indicator {
 
             // The keys are copied into an array first because entries are removed inside the loop,
             // and removing from a Dictionary while enumerating it throws.
-            int[] nIdxs = new int[nakedPOCs.Count];
-            nakedPOCs.Keys.CopyTo(nIdxs, 0);
-            foreach (int pnIdx in nIdxs) {
-              var prior = nakedPOCs[pnIdx];
-              double prv = prior.POC;
+            int[] nakedIndexes = new int[nakedPOCs.Count];
+            nakedPOCs.Keys.CopyTo(nakedIndexes, 0);
+            foreach (int nakedIndex in nakedIndexes) {
+              var prior = nakedPOCs[nakedIndex];
+              double pocPrice = prior.POC;
 
               // Only earlier profiles can be cleared. A profile's own range always contains its
-              // own POC, so without the pnIdx < pIdx check every POC would be marked touched as
-              // soon as it was added.
-              if (pnIdx < pIdx && prv >= profile.Low && prv <= profile.High) {
+              // own POC, so without the nakedIndex < pIdx check every POC would be marked touched
+              // as soon as it was added.
+              if (nakedIndex < pIdx && pocPrice >= profile.Low && pocPrice <= profile.High) {
                 prior.IsPOCNaked = false;
-                nakedPOCs.Remove(pnIdx);
+                nakedPOCs.Remove(nakedIndex);
               }
             }
           }
@@ -562,11 +562,11 @@ namespace NinjaTrader.Indicator {
           if (showNakedPOCs && !isFirstRendering && profile.IsPOCNaked) {
             // A naked POC extends to the right edge of the panel, stopping short by the chart's
             // right margin unless IgnoreRightMargin is set.
-            int rightP = ignoreRightMargin ? 0 : ChartControl.BarMarginRight;
-            float poc = ChartControl.GetYByValue(this, profile.POC);
+            int marginRight = ignoreRightMargin ? 0 : ChartControl.BarMarginRight;
+            float pocY = ChartControl.GetYByValue(this, profile.POC);
             levelPen.Color = AcmeColor.Create(levelOpacity, pocColor);
 
-            graphics.DrawLine(levelPen, startX, poc, (bounds.Right - rightP), poc);
+            graphics.DrawLine(levelPen, startX, pocY, (bounds.Right - marginRight), pocY);
 
             if (showMarkerVPOC)
               DrawProfileLevel(graphics, profile.POC, pocColor, "POC", x,
@@ -578,9 +578,9 @@ namespace NinjaTrader.Indicator {
           } else {
             // A POC that has been touched, or that is drawn while naked POCs are hidden or during
             // the first render, stays within the profile's own span.
-            float poc = ChartControl.GetYByValue(this, profile.POC);
+            float pocY = ChartControl.GetYByValue(this, profile.POC);
             levelPen.Color = AcmeColor.Create(levelOpacity, pocColor);
-            graphics.DrawLine(levelPen, startX, poc, endX, poc);
+            graphics.DrawLine(levelPen, startX, pocY, endX, pocY);
 
             if (showMarkerVPOC) {
               DrawProfileLevel(graphics, profile.POC, pocColor, "POC", x, startX, endX,
@@ -595,71 +595,71 @@ namespace NinjaTrader.Indicator {
               (profile == current), false);
           }
 
-          float minY = (float)bounds.Bottom;
-          float maxY = (float)bounds.Top;
+          float minY = bounds.Bottom;
+          float maxY = bounds.Top;
 
-          foreach (int k in profile.Levels.Keys) {
-            double p1 = PriceForLevel(k);
-            double p2 = p1 + TickSize * ticksPerLevel;
-            // h works out to p1 again, so a level spans from half a tick above its top price down
-            // to half a tick below its bottom price. With 2 prices per level, a tick of 0.25 and
-            // p1 = 100, the block runs from 100.375 down to 99.875, covering the prices 100 and
+          foreach (int level in profile.Levels.Keys) {
+            double price = PriceForLevel(level);
+            double top = price + TickSize * ticksPerLevel;
+            // bottom works out to price again, so a level spans from half a tick above its top price
+            // down to half a tick below its bottom price. With 2 prices per level, a tick of 0.25 and
+            // price = 100, the block runs from 100.375 down to 99.875, covering the prices 100 and
             // 100.25.
-            double h = p2 - ticksPerLevel * TickSize;
+            double bottom = top - ticksPerLevel * TickSize;
 
-            float h1 = ChartControl.GetYByValue(this, p2 - TickSize / 2d);
-            // h2 is a height relative to h1, not an absolute y value.
-            float h2 = ChartControl.GetYByValue(this, h - TickSize / 2d) - h1;
+            float y = ChartControl.GetYByValue(this, top - TickSize / 2d);
+            // rectHeight is a height relative to y, not an absolute y value.
+            float rectHeight = ChartControl.GetYByValue(this, bottom - TickSize / 2d) - y;
 
             int block = 0;
 
-            _list = profile.Levels[k];
+            tpos = profile.Levels[level];
 
-            foreach (TPO tpo in _list) {
-              Color p = startColor;
+            foreach (TPO tpo in tpos) {
+              Color baseColor = startColor;
 
               // In the Normal scheme the POC level is always drawn in the POC color. Other schemes
               // recompute the value-area color for it on every paint.
-              if (k == LevelForPrice(profile.POC)) { // POC
+              if (level == LevelForPrice(profile.POC)) { // POC
                 if (colorScheme == ATPOIColorScheme.Normal)
-                  p = pocColor;
+                  baseColor = pocColor;
                 else {
-                  p = GetPeriodColor(profile.PeriodCount, tpo.Period, vaStartColor, vaEndColor);
-                  tpo.ValueAreaColor = p;
+                  baseColor = GetPeriodColor(profile.PeriodCount, tpo.Period, vaStartColor, vaEndColor);
+                  tpo.ValueAreaColor = baseColor;
                 }
-              } else if (showValueArea && k >= LevelForPrice(profile.VALow) && k <= LevelForPrice(profile.VAHigh)) {
+              } else if (showValueArea && level >= LevelForPrice(profile.VALow) && level <= LevelForPrice(profile.VAHigh)) {
                 // Colors are computed once per TPO and then cached on it, so later changes to the
                 // period count or the color settings do not recolor TPOs that were already drawn.
                 if (tpo.ValueAreaColor != Color.Empty)
-                  p = tpo.ValueAreaColor;
+                  baseColor = tpo.ValueAreaColor;
                 else {
-                  p = GetPeriodColor(profile.PeriodCount, tpo.Period, vaStartColor, vaEndColor);
-                  tpo.ValueAreaColor = p;
+                  baseColor = GetPeriodColor(profile.PeriodCount, tpo.Period, vaStartColor, vaEndColor);
+                  tpo.ValueAreaColor = baseColor;
                 }
               } else {
                 if (tpo.ProfileColor != Color.Empty)
-                  p = tpo.ProfileColor;
+                  baseColor = tpo.ProfileColor;
                 else {
-                  p = GetPeriodColor(profile.PeriodCount, tpo.Period, startColor, endColor);
-                  tpo.ProfileColor = p;
+                  baseColor = GetPeriodColor(profile.PeriodCount, tpo.Period, startColor, endColor);
+                  tpo.ProfileColor = baseColor;
                 }
               }
 
               // Only the first block at the open's level gets the opening color. An opening color
               // with an alpha of 0, such as Transparent, disables it.
-              tpoBrush.Color = (k == LevelForPrice(profile.Open) &&
-                block == 0 && openTPOColor.A > 0) ? openTPOColor : p;
+              tpoBrush.Color = (level == LevelForPrice(profile.Open) &&
+                block == 0 && openTPOColor.A > 0) ? openTPOColor : baseColor;
 
-              float bX = startX + (block * width);
-              graphics.FillRectangle(tpoBrush, bX, h1, width, h2);
+              float tpoX = startX + (block * width);
+              graphics.FillRectangle(tpoBrush, tpoX, y, width, rectHeight);
               block++;
             }
 
             // minY and maxY start inverted, at the bottom and top of the bounds, so the first
             // level processed sets both of them. The resulting rectangle then encloses every level
             // block.
-            minY = Math.Min(minY, h1);
-            maxY = Math.Max(maxY, h1 + h2);
+            minY = Math.Min(minY, y);
+            maxY = Math.Max(maxY, y + rectHeight);
           }
 
           if (showBoundingBox) {
@@ -669,9 +669,9 @@ namespace NinjaTrader.Indicator {
           if (showSummary) {
             // "##0.00##" always shows at least two decimals and at most four, so a range of 12.5
             // prints as 12.50.
-            var s = string.Format("↕{0:##0.00##}pts\n{1} tpos", (profile.High - profile.Low),
+            var summary = string.Format("↕{0:##0.00##}pts\n{1} tpos", (profile.High - profile.Low),
               profile.TotalTPOs);
-            graphics.DrawString(s, summaryFont, summaryBrush, startX, maxY + 30, leftFormat);
+            graphics.DrawString(summary, summaryFont, summaryBrush, startX, maxY + 30, leftFormat);
           }
         }
       } catch (Exception ex) {
@@ -681,8 +681,8 @@ namespace NinjaTrader.Indicator {
         // Runs even after an exception, so the first-render pass happens only once and the
         // caller's smoothing and text settings are always restored.
         isFirstRendering = false;
-        graphics.SmoothingMode = ssm;
-        graphics.TextRenderingHint = sth;
+        graphics.SmoothingMode = savedSmoothingMode;
+        graphics.TextRenderingHint = savedHint;
       }
 
       base.Plot(graphics, bounds, min, max);
@@ -724,15 +724,15 @@ namespace NinjaTrader.Indicator {
 
     private Color GetPeriodColor(int periodCount, int period, Color sc, Color ec) {
       if (colorScheme != ATPOIColorScheme.Normal) {
-        Color[] a = null;
+        Color[] spectrum = null;
 
-        if (colorScheme == ATPOIColorScheme.SpectrumOne) a = spectrum1;
-        else if (colorScheme == ATPOIColorScheme.SpectrumTwo) a = spectrum2;
+        if (colorScheme == ATPOIColorScheme.SpectrumOne) spectrum = spectrum1;
+        else if (colorScheme == ATPOIColorScheme.SpectrumTwo) spectrum = spectrum2;
 
         // Spectrum colors repeat once the period passes the end of the array.
-        int i = (period % a.Length);
+        int index = (period % spectrum.Length);
 
-        return a[i];
+        return spectrum[index];
       } else {
         // In the Normal scheme the color is a linear blend from sc to ec by how far the period
         // lies within periodCount. Period 5 of 10 blending from Gray (128) to White (255) gives
