@@ -218,18 +218,18 @@ namespace NinjaTrader.Indicator
         /// Adds a print to the current profile and records a snapshot of its POC and value area for
         /// this bar. Prints that arrive before any profile exists are dropped.
         /// </summary>
-        private void AddPrint(DateTime ts, double low, double high, double last, int cp, int ab, bool ftob)
+        private void AddPrint(DateTime ts, double low, double high, double last, int period, int anchorBar, bool firstTickOfBar)
         {
             if (current == null)
                 return;
 
-            base.AddPrint(ts, low, high, last, cp, ab);
+            base.AddPrint(ts, low, high, last, period, anchorBar);
 
-            // y is the length in minutes of the bar that ends at ts. When it is below the bar
-            // period (a session's last bar, cut at the session end), the checkpoint key is one
+            // barMinutes is the length in minutes of the bar that ends at ts. When it is below the
+            // bar period (a session's last bar, cut at the session end), the checkpoint key is one
             // past the current bar. Otherwise it is the current bar.
-            double y = (ts - BarStartForEnd(ts)).TotalMinutes;
-            int cpBar = CurrentBars[0] + (y < BarsArray[0].Period.Value ? 1 : 0);
+            double barMinutes = (ts - BarStartForEnd(ts)).TotalMinutes;
+            int cpBar = CurrentBars[0] + (barMinutes < BarsArray[0].Period.Value ? 1 : 0);
 
             ATPOVC vc = null;
 
@@ -245,7 +245,7 @@ namespace NinjaTrader.Indicator
             vc.POC = current.POC;
             vc.High = current.VAHigh;
             vc.Low = current.VALow;
-            vc.AnchorBar = ab;
+            vc.AnchorBar = anchorBar;
         }
 
         /// <summary>
@@ -253,13 +253,13 @@ namespace NinjaTrader.Indicator
         /// </summary>
         private void CreateProfile(int ab, int pa, DateTime st, DateTime et, double open, bool isRTH)
         {
-            var params0 = new ATPOProfile(Instrument.MasterInstrument, tickDecimals, 1, et - st, 0, 0, ab, pa, st, et);
+            var profile = new ATPOProfile(Instrument.MasterInstrument, tickDecimals, 1, et - st, 0, 0, ab, pa, st, et);
 
-            params0.Open = open;
+            profile.Open = open;
             // Only the profile created while none exists is marked first on chart.
-            params0.IsFirstOnChart = current == null;
-            params0.IsRTH = isRTH;
-            params0.ValueAreaWidth = vaWidthScaled;
+            profile.IsFirstOnChart = current == null;
+            profile.IsRTH = isRTH;
+            profile.ValueAreaWidth = vaWidthScaled;
 
             // When a regular session follows an extended one, the extended session's high and low
             // are carried into the new profile.
@@ -267,13 +267,13 @@ namespace NinjaTrader.Indicator
             {
                 if (isRTH)
                 {
-                    params0.ETHHigh = current.High;
-                    params0.ETHLow = current.Low;
+                    profile.ETHHigh = current.High;
+                    profile.ETHLow = current.Low;
                 }
             }
 
-            profiles.Add(params0);
-            current = params0;
+            profiles.Add(profile);
+            current = profile;
         }
 
         /// <summary>
@@ -299,7 +299,7 @@ namespace NinjaTrader.Indicator
                 double eh1 = 0, el1 = 0, eh2 = 0, el2 = 0;
 
                 float yHigh = 0, yLow = 0, yPOC = 0;
-                float yEH1 = 0, yEL1 = 0, yEH2 = 0, yEL2 = 0, x2 = 0;
+                float yEH1 = 0, yEL1 = 0, yEH2 = 0, yEL2 = 0, checkpointX = 0;
 
                 var xyValuePOC = new List<PointF>();
                 var xyValueHigh = new List<PointF>();
@@ -313,23 +313,23 @@ namespace NinjaTrader.Indicator
                 var xyExtValue2High = (extension2 > 0) ? new List<PointF>() : null;
                 var xyExtValue2Low = (extension2 > 0) ? new List<PointF>() : null;
 
-                float x2yoy = 0;
-                float leftMarginPx = 0;
+                float endX = 0;
+                float startX = 0;
 
-                ATPOProfile tp = null;
+                ATPOProfile profile = null;
 
                 for (int i = 0; i < profiles.Count; i++)
                 {
-                    tp = profiles[i];
+                    profile = profiles[i];
 
-                    if (!GetProfileX(tp, out leftMarginPx, out x2yoy))
+                    if (!GetProfileX(profile, out startX, out endX))
                         continue;
 
                     // Skips profiles that end left of the visible area.
-                    if (x2yoy < bounds.Left)
+                    if (endX < bounds.Left)
                         continue;
 
-                    foreach (var vc in tp.Checkpoints.Values)
+                    foreach (var vc in profile.Checkpoints.Values)
                     {
                         poc = vc.POC;
                         high = vc.High;
@@ -338,14 +338,14 @@ namespace NinjaTrader.Indicator
                         yPOC = ChartControl.GetYByValue(this, poc);
                         yHigh = ChartControl.GetYByValue(this, high);
                         yLow = ChartControl.GetYByValue(this, low);
-                        // Each checkpoint is placed at its anchor bar. The last x2 from the loop
-                        // becomes the x for the level labels.
-                        x2 = ChartControl.GetXByBarIdx(BarsArray[0], vc.AnchorBar);
+                        // Each checkpoint is placed at its anchor bar. The last checkpointX from the
+                        // loop becomes the x for the level labels.
+                        checkpointX = ChartControl.GetXByBarIdx(BarsArray[0], vc.AnchorBar);
 
-                        xyValuePOC.Add(new PointF(x2, yPOC));
+                        xyValuePOC.Add(new PointF(checkpointX, yPOC));
 
-                        xyValueHigh.Add(new PointF(x2, yHigh));
-                        xyValueLow.AddFirst(new PointF(x2, yLow));
+                        xyValueHigh.Add(new PointF(checkpointX, yHigh));
+                        xyValueLow.AddFirst(new PointF(checkpointX, yLow));
 
                         if (extension1 > 0)
                         {
@@ -357,8 +357,8 @@ namespace NinjaTrader.Indicator
                             yEH1 = ChartControl.GetYByValue(this, eh1);
                             yEL1 = ChartControl.GetYByValue(this, el1);
 
-                            xyExtValue1High.Add(new PointF(x2, yEH1));
-                            xyExtValue1Low.Add(new PointF(x2, yEL1));
+                            xyExtValue1High.Add(new PointF(checkpointX, yEH1));
+                            xyExtValue1Low.Add(new PointF(checkpointX, yEL1));
                         }
 
                         if (extension2 > 0)
@@ -369,40 +369,40 @@ namespace NinjaTrader.Indicator
                             yEH2 = ChartControl.GetYByValue(this, eh2);
                             yEL2 = ChartControl.GetYByValue(this, el2);
 
-                            xyExtValue2High.Add(new PointF(x2, yEH2));
-                            xyExtValue2Low.Add(new PointF(x2, yEL2));
+                            xyExtValue2High.Add(new PointF(checkpointX, yEH2));
+                            xyExtValue2Low.Add(new PointF(checkpointX, yEL2));
                         }
                     }
 
-                    if (showYdayValueArea && tp.IsRTH)
+                    if (showYdayValueArea && profile.IsRTH)
                     {
                         // The previous regular session is one profile back in combined mode. In
                         // split mode it is two back, skipping the extended profile in between.
                         if (i > (sessionMode == SessionMode.Combined ? 0 : 1))
                         {
-                            var np0 = profiles[i - (sessionMode == SessionMode.Split ? 2 : 1)];
+                            var previousProfile = profiles[i - (sessionMode == SessionMode.Split ? 2 : 1)];
 
-                            if (np0 != null && np0.IsRTH)
+                            if (previousProfile != null && previousProfile.IsRTH)
                             {
-                                float yYH = ChartControl.GetYByValue(this, np0.VAHigh);
+                                float yYH = ChartControl.GetYByValue(this, previousProfile.VAHigh);
 
                                 channelPen.Color = AcmeColor.Create(levelOpacity, yvahColor);
 
                                 // The current profile's prior-session lines stop at the latest
                                 // checkpoint. Older profiles run to their session end.
-                                graphics.DrawLine(channelPen, leftMarginPx, yYH, tp == current ? x2 : x2yoy, yYH);
+                                graphics.DrawLine(channelPen, startX, yYH, profile == current ? checkpointX : endX, yYH);
 
                                 if (showLevelLabels)
-                                    DrawProfileLevel(graphics, np0.VAHigh, yvahColor, "PVAH", x2);
+                                    DrawProfileLevel(graphics, previousProfile.VAHigh, yvahColor, "PVAH", checkpointX);
 
-                                float yYL = ChartControl.GetYByValue(this, np0.VALow);
+                                float yYL = ChartControl.GetYByValue(this, previousProfile.VALow);
 
                                 channelPen.Color = AcmeColor.Create(levelOpacity, yvalColor);
 
-                                graphics.DrawLine(channelPen, leftMarginPx, yYL, tp == current ? x2 : x2yoy, yYL);
+                                graphics.DrawLine(channelPen, startX, yYL, profile == current ? checkpointX : endX, yYL);
 
                                 if (showLevelLabels)
-                                    DrawProfileLevel(graphics, np0.VALow, yvalColor, "PVAL", x2);
+                                    DrawProfileLevel(graphics, previousProfile.VALow, yvalColor, "PVAL", checkpointX);
                             }
                         }
                     }
@@ -481,20 +481,20 @@ namespace NinjaTrader.Indicator
                 {
                     // Labels use the values from the last checkpoint drawn, placed 6 px right of
                     // it.
-                    DrawProfileLevel(graphics, poc, vpocColor, "POC", x2 + 6);
-                    DrawProfileLevel(graphics, high, vaHighColor, "VAH", x2 + 6);
-                    DrawProfileLevel(graphics, low, vaLowColor, "VAL", x2 + 6);
+                    DrawProfileLevel(graphics, poc, vpocColor, "POC", checkpointX + 6);
+                    DrawProfileLevel(graphics, high, vaHighColor, "VAH", checkpointX + 6);
+                    DrawProfileLevel(graphics, low, vaLowColor, "VAL", checkpointX + 6);
 
                     if (extension1 > 0)
                     {
-                        DrawProfileLevel(graphics, eh1, ext1Color, "x1", x2 + 6);
-                        DrawProfileLevel(graphics, el1, ext1Color, "x1", x2 + 6);
+                        DrawProfileLevel(graphics, eh1, ext1Color, "x1", checkpointX + 6);
+                        DrawProfileLevel(graphics, el1, ext1Color, "x1", checkpointX + 6);
                     }
 
                     if (extension2 > 0)
                     {
-                        DrawProfileLevel(graphics, eh2, ext2Color, "x2", x2 + 6);
-                        DrawProfileLevel(graphics, el2, ext2Color, "x2", x2 + 6);
+                        DrawProfileLevel(graphics, eh2, ext2Color, "x2", checkpointX + 6);
+                        DrawProfileLevel(graphics, el2, ext2Color, "x2", checkpointX + 6);
                     }
                 }
             }
